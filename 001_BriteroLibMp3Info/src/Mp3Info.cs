@@ -253,7 +253,7 @@ namespace Britero.Lib.Mp3.Info
             set
             {
                 if (value == null)
-                    throw Util.General.EF.ArgumentNullException("value");
+                    throw EF.ArgumentNullException("value");
                 m_Id3Title = value;
             }
         }
@@ -266,7 +266,7 @@ namespace Britero.Lib.Mp3.Info
             set
             {
                 if (value == null)
-                    throw Util.General.EF.ArgumentNullException("value");
+                    throw EF.ArgumentNullException("value");
                 m_Id3Artist = value;
             }
         }
@@ -279,7 +279,7 @@ namespace Britero.Lib.Mp3.Info
             set
             {
                 if (value == null)
-                    throw Util.General.EF.ArgumentNullException("value");
+                    throw EF.ArgumentNullException("value");
                 m_Id3Album = value;
             }
         }
@@ -300,7 +300,7 @@ namespace Britero.Lib.Mp3.Info
             set
             {
                 if (value == null)
-                    throw Util.General.EF.ArgumentNullException("value");
+                    throw EF.ArgumentNullException("value");
                 m_Id3Comment = value;
             }
         }
@@ -331,7 +331,7 @@ namespace Britero.Lib.Mp3.Info
             set
             {
                 if (value == null)
-                    throw Util.General.EF.ArgumentNullException("value");
+                    throw EF.ArgumentNullException("value");
                 m_Id3v2Genre = value;
             }
         }
@@ -347,7 +347,7 @@ namespace Britero.Lib.Mp3.Info
             set
             {
                 if (value == null)
-                    throw Util.General.EF.ArgumentNullException("value");
+                    throw EF.ArgumentNullException("value");
                 m_Id3Composer = value;
             }
         }
@@ -537,11 +537,11 @@ namespace Britero.Lib.Mp3.Info
                          bool readFile)
         {
             if (filename == null)
-                throw Util.General.EF.ArgumentNullException("filename");
+                throw EF.ArgumentNullException("filename");
             // The ID3v2 non-Unicode encoding is not checked for null here, unlike the ID3v1
             // encoding. Whatever is passed goes through to the ID3v2 reader as given.
             if (id3v1Encoding == null)
-                throw Util.General.EF.ArgumentNullException("id3v1Encoding");
+                throw EF.ArgumentNullException("id3v1Encoding");
             // Relative paths are resolved against the current directory now, so a later change of
             // working directory does not change which file Refresh reads.
             m_Filename = Path.GetFullPath(filename);

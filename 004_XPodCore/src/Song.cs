@@ -542,9 +542,9 @@ namespace XPod.Core
 			m_IPodFilenameSlash = m_IPodFilename;
 			// ":iPod_Control:Music:F33:BJVQ.mp3" loses the leading separator, then colons become
 			// directory separators.
-			if (m_IPodFilenameSlash.StartsWith(""+System.IO.Path.VolumeSeparatorChar))
+			if (m_IPodFilenameSlash.StartsWith(""+XPodDb.IPOD_PATH_SEPARATOR_CHAR))
 				m_IPodFilenameSlash = m_IPodFilenameSlash.Substring(1);
-			m_IPodFilenameSlash = m_IPodFilenameSlash.Replace(System.IO.Path.VolumeSeparatorChar, System.IO.Path.DirectorySeparatorChar);
+			m_IPodFilenameSlash = m_IPodFilenameSlash.Replace(XPodDb.IPOD_PATH_SEPARATOR_CHAR, System.IO.Path.DirectorySeparatorChar);
 			m_IPodFilenameFullPath = System.IO.Path.Combine(this.MasterDatabase.IPodHome, m_IPodFilenameSlash);
 
 			m_IPodFilenameWithoutExtention = System.IO.Path.GetFileNameWithoutExtension(m_IPodFilenameFullPath);

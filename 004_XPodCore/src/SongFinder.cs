@@ -49,6 +49,10 @@ namespace XPod.Core
 			/// 前提条件が別に必要です。
 			/// </summary>
 			MpegData	= 0x40,
+			/// <summary>
+			/// 既定値: タグの索引項目 (タイトル、アーティスト、アルバム、トラック番号、作曲者) を比較します。
+			/// </summary>
+			ByIndex		= Title | Artist | Album | TrackNumber | Composer,
 		}
 
 		/// <summary>

@@ -15,31 +15,20 @@ namespace XPod.Core.ITunesDb
 
 		///<summary>基準時刻 (Mac の計算方法を元にした値)</summary>
 		private static readonly DateTime APPLE_EPOC = new DateTime(1904, 1, 1);
-		private static readonly DateTime APPLE_EPOC_2 = new DateTime(1970, 1, 1);
-		/// <summary>
-		/// BASE is zero, so a negative stored time is reinterpreted as an unsigned count of seconds
-		/// from 1970.
-		/// </summary>
-		private static uint BASE = 0;
 
 		///<summary>iPodDatabase の時刻を C# の DateTime 型の値に変換する。</summary>
 		public static DateTime FromAppleDate(int datetime)
 		{
-			// A non-negative value counts seconds from 1904-01-01; a negative one is read on the
-			// 1970 base instead.
-			if( datetime < 0 ) {
-				uint t = (uint)datetime - BASE;
-				return APPLE_EPOC_2 + new TimeSpan(0, 0, 0, (int)t, 0);
-			}
-			return APPLE_EPOC + new TimeSpan(0, 0, 0, datetime, 0);
+			// The field is an unsigned count of seconds from 1904-01-01, so a negative int is a
+			// date after January 1972.
+			return APPLE_EPOC + TimeSpan.FromSeconds((uint)datetime);
 		}
 
 		///<summary>DateTime 型の日付を iPodDatabase の時刻に変換する。</summary>
 		public static int ToAppleDate(DateTime datetime)
 		{
-			// The result is never negative only for dates from 1904 up to the int range, so
-			// ToAppleDate and FromAppleDate round-trip only for such dates.
-			return (int)(datetime - APPLE_EPOC).TotalSeconds;
+			// Stored as an unsigned count of seconds from 1904, so dates up to 2040 round-trip.
+			return (int)(uint)(datetime - APPLE_EPOC).TotalSeconds;
 		}
 
 		///<summary>バイト配列の指定した位置にあるレコードを文字列化する。</summary>

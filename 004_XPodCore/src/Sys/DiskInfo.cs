@@ -19,5 +19,16 @@ namespace XPod.Core.Sys
 			, ulong* lpTotalNumberOfBytes  // ディスクの総バイト数
 			, ulong* lpTotalNumberOfFreeBytes // ディスク上の総空きバイト数
 			);
+
+		///<summary>dir のあるディスクの空き容量と総容量を取得します。</summary>
+		public static unsafe void GetFreeSpace(string dir, out ulong availableToCaller, out ulong total, out ulong totalFree)
+		{
+			ulong a, t, f;
+			if (GetDiskFreeSpaceEx(dir, &a, &t, &f) == 0)
+				throw new System.ComponentModel.Win32Exception(Marshal.GetLastWin32Error());
+			availableToCaller = a;
+			total = t;
+			totalFree = f;
+		}
 	}
 }
