@@ -50,6 +50,18 @@ namespace Kki.Tests
 		}
 
 		[Test]
+		public void DiskSizesComeFromTheFolderDisk()
+		{
+			XPodDb db = Open();
+			System.Diagnostics.Process stat = System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("stat", "-f -c \"%b %f %S\" " + home) { UseShellExecute = false, RedirectStandardOutput = true });
+			string[] f = stat.StandardOutput.ReadToEnd().Trim().Split(' ');
+			long blockSize = long.Parse(f[2]);
+			Assert.AreEqual(long.Parse(f[0]) * blockSize, db.GetDiskSize());
+			Assert.AreEqual(long.Parse(f[1]) * blockSize, db.GetDiskFreeSpace(), 64 * 1024 * 1024);
+			db.Close();
+		}
+
+		[Test]
 		public void SongsAndPlayListsSurviveWriteAndReload()
 		{
 			XPodDb db = Open();

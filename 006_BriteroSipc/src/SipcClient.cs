@@ -6,7 +6,7 @@ using System.Runtime.Serialization.Formatters.Binary;
 using System.Text;
 
 using Britero.Lib;
-using Britero.Lib.WinUtil.Win32Api;
+using static Britero.Lib.WinUtil.Win32Api;
 using Britero.Sipc.Windows;
 
 namespace Britero.Sipc {

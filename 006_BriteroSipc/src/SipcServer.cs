@@ -2,7 +2,7 @@ using System;
 using System.ComponentModel;
 
 using Britero.Lib;
-using Britero.Lib.WinUtil.Win32Api;
+using static Britero.Lib.WinUtil.Win32Api;
 
 namespace Britero.Sipc {
 

@@ -132,7 +132,7 @@ namespace Britero.Sipc.Dde {
 
 										// ACK を返す
 										Win32Api.Windowing.SendMessage(HWndPeer, Dde.WM_DDE_ACK, ThisHandle,
-											DdeMessageHandlerBase.MakeLong((ushort)(int)atomService.Handle, (ushort)(int)atomTopicString.Handle));
+											MakeLong((ushort)(int)atomService.Handle, (ushort)(int)atomTopicString.Handle));
 									}
 								}
 							}
