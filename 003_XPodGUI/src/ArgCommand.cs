@@ -4,9 +4,7 @@ using System.IO.IsolatedStorage;
 using System.Windows.Forms;
 using Britero.Lib;
 using Britero.Lib.WinUtil;
-using Player;
 using XPod.Core;
-using XPod.Util;
 
 
 namespace XPod.GUI

@@ -2,7 +2,6 @@ using System;
 using System.Windows.Forms;
 using Britero;
 using Britero.Lib;
-using Player;
 using XPod.Core;
 
 namespace XPod.GUI

@@ -1195,16 +1195,16 @@ namespace XPod.GUI
 		}
 
 		/// <summary>
-		/// Values are tab indexes in TabControlMain, whose order is tabPage1, tabPage4, tabPage2,
-		/// tabPage3, tabPage5, tabPage6; e.g. Import = 3 selects the fourth tab, the browse page.
+		/// Values are tab indexes in TabControlMain, whose order is tabPage1 (global), tabPage4
+		/// (import), tabPage2 (transfer), tabPage3 (browse), tabPage5, tabPage6.
 		/// Reordering the tabs changes which page each value opens.
 		/// </summary>
 		public enum Page
 		{
 			Global = 0,
-			Transfer = 1,
-			Browse = 2,
-			Import = 3
+			Transfer = 2,
+			Browse = 3,
+			Import = 1
 		}
 
 		/// <summary>

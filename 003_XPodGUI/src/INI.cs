@@ -109,8 +109,8 @@ namespace XPod.GUI {
 		public bool SkipIfSongAlreadyExistsInPlayList {
 			get {
 				// Even when the stored flag is true, this reports false while SongFindOptions is
-				// NoSearch, because a song cannot be found in the playlist without a search.
-				return Global ["skipIfSongAlreadyExistsInPlayList"].GetBool (true) && (SongFindOptions != SongFinder.FindOptions.NoSearch);
+				// None, because a song cannot be found in the playlist without a search.
+				return Global ["skipIfSongAlreadyExistsInPlayList"].GetBool (true) && (SongFindOptions != SongFinder.FindOptions.None);
 			}
 			set {
 				Global ["skipIfSongAlreadyExistsInPlayList"].Write (value);

@@ -11,18 +11,12 @@ using System.Diagnostics;
 using Britero;
 using Britero.Lib;
 using Britero.Lib.Mp3.Info;
-using Britero.Lib.IO;
 using Britero.Lib.Collections.Iter;
-using Britero.Lib.DataEx;
-using Britero.MessagePipe;
 
-using Britero.Lib.Chamonix;
-using Britero.Lib.Chamonix.GUI.Core;
 
 using XPod.Core;  
 using XPod.GUI.Lib;
 using XPod.GUI.Ini;
-using XPod.GUI.Helper;
 
 namespace XPod.GUI
 {

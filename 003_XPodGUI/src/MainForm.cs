@@ -2653,7 +2653,7 @@ namespace XPod.GUI
 		private void UiOpenXPod()
 		{
 			WinUtil.ShellFolderBrowser dlg = new WinUtil.ShellFolderBrowser();
-			dlg.BrowseFlags = WinUtil.BrowseFlags.ReturnOnlyFileSys | WinUtil.BrowseFlags.NoNewFolderButton;
+			dlg.BrowseFlags = WinUtil.BrowseFlags.ReturnOnlyFSDirs | WinUtil.BrowseFlags.NoNewFolderButton;
 			dlg.Title = "iPod のルートディレクトリを指定して下さい";
 		
 			bool ok = dlg.ShowDialog(this);
@@ -3290,7 +3290,7 @@ namespace XPod.GUI
 		private void MyDdeServer_Execute(object sender, DdeExecuteEventArgs e)
 		{
 			// Starts as a failure and becomes success only once parsing succeeds.
-			e.Result = DdeExecuteEventArgs.Results.FAIL;
+			e.Result = DdeExecuteEventArgs.Results.Busy;
 
 			if( String.Compare( e.Topic, DDE_TOPIC, true ) == 0 )
 			{
@@ -3300,7 +3300,7 @@ namespace XPod.GUI
 					DdeCommandParser.Parse( e.Command, new DdeCommandParser.Action( processer.DdeAction ) );
 
 					// ステータスを更新する。
-					e.Result = DdeExecuteEventArgs.Results.SUCCESS;
+					e.Result = DdeExecuteEventArgs.Results.Ack;
 
 					this.Focus();
 

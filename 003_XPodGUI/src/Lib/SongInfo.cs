@@ -31,7 +31,7 @@ namespace XPod.GUI.Lib
 					case SongFileState.OK:
 						return 3;
 
-					case SongFileState.NotExists:
+					case SongFileState.FileNotFound:
 						return 4;
 
 					default:

@@ -9,7 +9,6 @@ using Britero.Lib;
 using Britero.Lib.Mp3.Info;
 
 using XPod.Core;
-using XPod.GUI.Apps;
 
 using XPod.GUI.Ini;
 
