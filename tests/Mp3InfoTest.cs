@@ -31,6 +31,29 @@ namespace Kki.Tests
 		}
 
 		[Test]
+		public void VariableBitRateGivesTheAverageAndSkipsJunk()
+		{
+			string file = Path.Combine(Path.GetTempPath(), "kki-vbr.mp3");
+			using (FileStream fs = new FileStream(file, FileMode.Create))
+			{
+				fs.Write(new byte[] { 0xFF, 0xFB, 0x00, 1, 2, 3 }, 0, 6);
+				for (int i = 0; i < 10; i++)
+				{
+					// 128 kbps (417 bytes) and 64 kbps (208 bytes) frames in turn
+					byte[] frame = new byte[i % 2 == 0 ? 417 : 208];
+					frame[0] = 0xFF; frame[1] = 0xFB; frame[2] = (byte)(i % 2 == 0 ? 0x90 : 0x50); frame[3] = 0xC0;
+					fs.Write(frame, 0, frame.Length);
+				}
+			}
+			IMp3Info info = Mp3Info.Get(file, Encoding.Default, null, true);
+			Assert.AreEqual(10, info.MpegFrameCount);
+			Assert.IsTrue(info.UsesVBR);
+			Assert.AreEqual(96, info.MpegBitRate);
+			Assert.AreEqual(MpegChannels.SingleChannel, info.MpegChannels);
+			Assert.IsFalse(info.HasID3v1Tag || info.HasID3v2Tag);
+		}
+
+		[Test]
 		public void FileWithoutFramesIsNotMp3()
 		{
 			string file = Path.Combine(Path.GetTempPath(), "kki-text.mp3");

@@ -18,7 +18,7 @@ namespace Kki.Tests
 			Directory.CreateDirectory(dir);
 			script = Path.Combine(dir, "player.sh");
 			record = Path.Combine(dir, "args.txt");
-			File.WriteAllText(script, "#!/bin/sh\nfor a in \"$@\"; do echo \"$a\"; done > " + record + ".tmp\nmv " + record + ".tmp " + record + "\n");
+			File.WriteAllText(script, "#!/bin/sh\nfor a in \"$@\"; do echo \"$a\"; done > " + record + ".tmp\nmv " + record + ".tmp " + record + "\nsleep 1\n");
 			Chmod(script);
 		}
 

@@ -92,6 +92,15 @@ namespace Kki.Tests
 		}
 
 		[Test]
+		public void EachOpenKeepsTheConfiguredBackups()
+		{
+			for (int i = 0; i < 4; i++)
+				Open().Close();
+			string[] backups = Directory.GetFiles(Path.Combine(home, "iPod_Control/iTunes"), "iTunesDB.*.bak");
+			Assert.AreEqual(2, backups.Length);
+		}
+
+		[Test]
 		public void SameFileTwiceFindsFirstSong()
 		{
 			XPodDb db = Open();

@@ -850,9 +850,12 @@ namespace XPod.GUI
 					if (m_ImportOnlyMpx && !reMP3.IsMatch(name))
 						continue;
 
-					m_Owner.AddItem(name);
+					// The row goes into the list on the form's own thread.
+					m_Owner.Invoke(new AddItemDelegate(m_Owner.AddItem), new object[] { name });
 				}
 			}
+
+			private delegate void AddItemDelegate(string filename);
 
 			private string[] m_Filenames;
 			private ImportForm m_Owner;

@@ -336,6 +336,8 @@ namespace XPod.GUI.Lib
 				m_RootNode = null;
 				m_PlayListsNode = null;
 				m_BrowseNode = null;
+				// Cleared first: Mono keeps a removed nested node as SelectedNode.
+				this.SelectedNode = null;
 				this.Nodes.Clear();
 				return;
 			}
@@ -574,7 +576,10 @@ namespace XPod.GUI.Lib
 			System.Windows.Forms.DataObject data = new System.Windows.Forms.DataObject();
 			data.SetData(System.Windows.Forms.DataFormats.FileDrop, filenames);
 
-			AddDataObjects(GetSelectedFolderInfo(), data);
+			// 選択中のプレイリスト（または iPod）へ: a selection that takes no files leaves them to the iPod.
+			FolderInfo fi = GetSelectedFolderInfo();
+			if (fi == null || !fi.Acceptable(new DataObjectEx(data))){ fi = GetFolderInfo(RootNode); }
+			AddDataObjects(fi, data);
 		}
 
 		private void AddDataObjects(FolderInfo fi, System.Windows.Forms.IDataObject dataObject){
