@@ -104,7 +104,8 @@ namespace Kki.Tests
 			Assert.IsTrue(File.Exists(form.XPodDb.Songs[0].IPodFilenameFullPath));
 			Assert.Greater(new FileInfo(Path.Combine(home, "iPod_Control/iTunes/iTunesDB")).Length, before);
 			string list = Path.Combine(home, "list.m3u");
-			File.WriteAllLines(list, new string[] { "#EXTM3U", Mp3("Three", 3) });
+			Mp3("Three", 3);
+			File.WriteAllLines(list, new string[] { "#EXTM3U", "music/Three.mp3" });
 			form.ProcessCommand(new ArgCommand.Import(new string[] { list }));
 			Form import = Application.OpenForms["ImportForm"];
 			ListView files = Find<ListView>(import);

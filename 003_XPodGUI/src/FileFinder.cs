@@ -145,10 +145,9 @@ namespace XPod.GUI
 							continue;
 
 						string fullpath = line;
-						// Rooted paths are normalized. Relative ones are added as written and are
-						// relative to the playlist folder.
-						if (Path.IsPathRooted(fullpath))
-							fullpath = Path.GetFullPath(fullpath);
+						// Relative entries resolve against the playlist folder, the current
+						// directory during DoProcess.
+						fullpath = Path.GetFullPath(fullpath);
 
 						if (!StartNext(fullpath))
 							break;
