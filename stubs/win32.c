@@ -302,8 +302,7 @@ unsigned short GlobalDeleteAtom(unsigned short atom)
 
 unsigned int RegisterWindowMessage(const char *name)
 {
-	int i = find_name(&messages, name);
-	return i >= 0 ? 0xC000 + i : add_name(&messages, name);
+	return add_name(&messages, name);
 }
 
 /* ---- windows: none of another program is here ---- */

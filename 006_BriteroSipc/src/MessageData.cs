@@ -16,10 +16,6 @@ namespace Britero.Sipc {
 			m_Data = data;
 		}
 
-		public string HandlerName {
-			get { return m_HandlerName; }
-		}
-
 		public string MessageName {
 			get { return m_MessageName; }
 		}

@@ -10,12 +10,6 @@ namespace Britero.Lib.WinUtil
 	public enum BrowseFlags
 	{
 		ReturnOnlyFSDirs	= 0x0001,
-		DontGoBelowDomain	= 0x0002,
-		StatusText			= 0x0004,
-		ReturnFSAncestors	= 0x0008,
-		EditBox				= 0x0010,
-		Validate			= 0x0020,
-		NewDialogStyle		= 0x0040,
 		NoNewFolderButton	= 0x0200,
 	}
 

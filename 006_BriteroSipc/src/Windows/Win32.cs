@@ -23,7 +23,6 @@ namespace Britero.Sipc.Windows {
 			}
 
 			public enum PageProtection : uint {
-				ReadOnly = 0x02,
 				ReadWrite = 0x04,
 			}
 
