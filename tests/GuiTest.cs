@@ -166,6 +166,15 @@ namespace Kki.Tests
 			songs.FolderInfo.GetSongUnlinker(new SongInfo[] { songs.GetSongInfo(songs.Items[0]) }).DoProcess();
 			Assert.AreEqual(2, form.XPodDb.PlayLists[0].Songs.Count);
 			Assert.AreEqual(3, form.XPodDb.Songs.Count);
+			tree.SelectedNode = tree.Nodes[0];
+			songs.Items[0].Selected = true;
+			Item(form.Menu, "コピー").PerformClick();
+			tree.SelectedNode = Node("Mix");
+			typeof(ContextMenu).GetMethod("OnPopup", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(songs.ContextMenu, new object[] { EventArgs.Empty });
+			MenuItem paste = Item(songs.ContextMenu, "貼り付け");
+			Assert.IsTrue(paste.Enabled);
+			paste.PerformClick();
+			Assert.AreEqual(3, form.XPodDb.PlayLists[0].Songs.Count);
 			IProcessing deleter = form.IPodFolderInfo.GetSongDeleter(form.IPodFolderInfo.GetSongs());
 			deleter.Process += delegate(object sender, ProcessEventArgs e) { e.Cancel = e.Position == 1; };
 			deleter.DoProcess();
@@ -220,6 +229,7 @@ namespace Kki.Tests
 		{
 			AboutForm about = new AboutForm();
 			about.Show();
+			Assert.AreEqual("バージョン情報", about.Text);
 			StringAssert.Contains("kki  version: 1.0.0", about.Controls["LabelProductName"].Text);
 			StringAssert.Contains("kki, Version=", about.Controls["TextBoxVersions"].Text);
 			((Button)about.AcceptButton).PerformClick();

@@ -62,6 +62,7 @@ namespace XPod.GUI
             this.label1.Name = "label1";
             this.label1.Size = new System.Drawing.Size(412, 16);
             this.label1.TabIndex = 5;
+            this.label1.Text = "読み込まれているアセンブリ:";
             // 
             // TextBoxVersions
             // 
@@ -106,6 +107,7 @@ namespace XPod.GUI
             this.Name = "AboutForm";
             this.ShowInTaskbar = false;
             this.StartPosition = System.Windows.Forms.FormStartPosition.CenterParent;
+            this.Text = "バージョン情報";
             this.KeyDown += new System.Windows.Forms.KeyEventHandler(this.AboutForm_KeyDown);
             this.Load += new System.EventHandler(this.AboutForm_Load);
             this.ResumeLayout(false);

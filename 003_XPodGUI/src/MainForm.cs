@@ -2251,7 +2251,7 @@ namespace XPod.GUI
 			m_CommandDictionay[menuItemPlayListNew] = m_CommandDictionay[menuItemPlayListNewC] = new CommandPlayListNew( this );
 			m_CommandDictionay[menuItemPlayListNew] = m_CommandDictionay[menuItemPlayListNewC] = new CommandPlayListNew( this );
 			m_CommandDictionay[menuItemPlayListRename] = m_CommandDictionay[menuItemPlayListRenameC] = new CommandPlayListRename( this );
-			m_CommandDictionay[menuItemPlayListPaste] = m_CommandDictionay[menuItemPlayListPasteC] = new CommandPlayListPaste( this );
+			m_CommandDictionay[menuItemPlayListPaste] = m_CommandDictionay[menuItemPlayListPasteC] = m_CommandDictionay[menuItemSongPasteC] = new CommandPlayListPaste( this );
 			m_CommandDictionay[menuItemPlayListImport] = m_CommandDictionay[menuItemPlayListImportC] = m_CommandDictionay[toolBarButtonImport] = new CommandPlayListImport( this );
 
 			// Song
