@@ -274,12 +274,6 @@ unsigned short GlobalAddAtom(const char *name)
 	return add_name(&atoms, name);
 }
 
-unsigned short GlobalFindAtom(const char *name)
-{
-	int i = find_name(&atoms, name);
-	return i < 0 ? 0 : (unsigned short)(0xC000 + i);
-}
-
 unsigned int GlobalGetAtomName(unsigned short atom, char *buf, int size)
 {
 	int i = atom - 0xC000, len;
