@@ -1,4 +1,5 @@
 using System;
+using System.Threading;
 using Britero.Sipc;
 using NUnit.Framework;
 
@@ -12,6 +13,11 @@ namespace Kki.Tests
 			SystemLock first = SystemLock.Get("kki-test");
 			first.Release();
 			using (SystemLock again = SystemLock.Get("kki-test")) { }
+			// a holder that ended without releasing leaves the lock to the next one
+			Thread holder = new Thread(() => SystemLock.Get("kki-test-abandoned"));
+			holder.Start();
+			holder.Join();
+			using (SystemLock taken = SystemLock.Get("kki-test-abandoned")) { }
 		}
 
 		[Test]

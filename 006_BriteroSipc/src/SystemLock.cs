@@ -20,7 +20,12 @@ namespace Britero.Sipc {
 			bool ownerFlag;
 			m_Mutex = new Mutex(true, name, out ownerFlag);
 			if (! ownerFlag) {
-				m_Mutex.WaitOne();
+				try {
+					m_Mutex.WaitOne();
+				}
+				catch (AbandonedMutexException) {
+					// 前の持ち主が解放せずに終了した。ミューテックスはこのスレッドのもの。
+				}
 			}
 		}
 
@@ -31,6 +36,7 @@ namespace Britero.Sipc {
 		private void InnerRelese() {
 			if (m_Mutex != null) {
 				m_Mutex.ReleaseMutex();
+				m_Mutex.Close();
 				m_Mutex = null;
 			}
 		}
@@ -45,9 +51,11 @@ namespace Britero.Sipc {
 		}
 
 		protected virtual void Dispose(bool disposing) {
-			// GC で破棄される場合も、using で Dispose される場合も、
-			// 明示的におまじないを唱える。
-			this.InnerRelese();
+			// ミューテックスを解放できるのは取得したスレッドだけなので、
+			// GC (ファイナライザ スレッド) で破棄される場合は解放しない。
+			if (disposing) {
+				this.InnerRelese();
+			}
 		}
 	}
 }

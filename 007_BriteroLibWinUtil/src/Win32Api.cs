@@ -36,13 +36,7 @@ namespace Britero.Lib.WinUtil
 		public static extern int GlobalUnlock(IntPtr hMem);
 
 		[DllImport("kernel32", CharSet=CharSet.Unicode)]
-		public static extern IntPtr lstrcpyW(StringBuilder dest, IntPtr src);
-
-		[DllImport("kernel32", CharSet=CharSet.Unicode)]
 		public static extern IntPtr lstrcpyW(IntPtr dest, string src);
-
-		[DllImport("kernel32", CharSet=CharSet.Ansi)]
-		public static extern IntPtr lstrcpyA(StringBuilder dest, IntPtr src);
 
 		[DllImport("kernel32", CharSet=CharSet.Ansi)]
 		public static extern IntPtr lstrcpyA(IntPtr dest, string src);

@@ -17,13 +17,14 @@ namespace Britero.Sipc.Dde {
 		}
 
 		/// <summary>
-		/// Both the Dispose path and the finalizer path send the terminate; errors are swallowed so
-		/// that disposal never throws.
+		/// Both the Dispose path and the finalizer path send the terminate, and Dispose also frees the
+		/// hidden window; errors are swallowed so that disposal never throws.
 		/// </summary>
 		protected virtual void Dispose(bool disposing) {
 			if (m_DdeMessageHandler != null) {
 				try {
 					m_DdeMessageHandler.CleanUp();
+					if (disposing) m_DdeMessageHandler.Dispose();
 				}
 				catch (Exception) {
 					// ignore errors.

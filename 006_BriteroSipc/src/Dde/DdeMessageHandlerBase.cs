@@ -2,6 +2,7 @@ using System;
 using Britero.Lib;
 using Britero.Lib.WinUtil;
 using System.Text;
+using System.Runtime.InteropServices;
 using System.Windows.Forms;
 
 namespace Britero.Sipc.Dde {
@@ -164,17 +165,13 @@ namespace Britero.Sipc.Dde {
 			IntPtr buffer = Win32Api.GlobalLock(hGlobal);
 			if (buffer == IntPtr.Zero) throw new System.ApplicationException("メモリをロックできません。");
 			try {
-				// The buffer has a fixed capacity of 32768 characters.
-				StringBuilder sb = new StringBuilder(32768);
-
+				// The string is read up to its terminating \0, however long it is.
 				if (this.UseUnicode) {
-					Win32Api.lstrcpyW(sb, buffer);
+					return Marshal.PtrToStringUni(buffer);
 				}
 				else {
-					Win32Api.lstrcpyA(sb, buffer);
+					return Marshal.PtrToStringAnsi(buffer);
 				}
-
-				return sb.ToString();
 
 			}
 			finally {

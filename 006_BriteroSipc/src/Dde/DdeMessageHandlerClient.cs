@@ -115,13 +115,12 @@ namespace Britero.Sipc.Dde {
 
 				// The timer only wakes up GetMessage so that the timeout can be checked;
 				// timeoutSeconds is effectively rounded up to whole ticks.
-				IntPtr timerId = Win32.SetTimer(
+				IntPtr timerId = (IntPtr)1;
+				if (Win32.SetTimer(
 					this.Handle,
-					IntPtr.Zero,
+					timerId,
 					1000, // ビジー待ちすることはないので、ここの値は重要ではないかも。
-					IntPtr.Zero);
-
-				if (timerId == IntPtr.Zero) {
+					IntPtr.Zero) == IntPtr.Zero) {
 					throw new DdeException("DDE コマンド実行中にエラーが発生しました。"
 						+ "タイマーを設定できませんでした。");
 				}
@@ -148,9 +147,15 @@ namespace Britero.Sipc.Dde {
 							}
 						}
 
-						// An ACK from the peer ends the wait.
+						// An ACK from the peer ends the wait; a busy ACK means no one accepted the command.
 						if (msg.message == WM_DDE_ACK && msg.wParam == this.HWndPeer) {
-
+							UIntPtr status, hCommands;
+							Win32.Dde.UnpackDDElParam(WM_DDE_ACK, msg.lParam, out status, out hCommands);
+							Win32.Dde.FreeDDElParam(WM_DDE_ACK, msg.lParam);
+							if (((uint)status & (uint)Win32.Dde.DDEACK_ACK) == 0) {
+								throw new DdeException("DDE コマンドを実行できません。"
+									+ "DDE サーバーがコマンドを受け付けませんでした。");
+							}
 							break;
 
 						}
@@ -158,7 +163,8 @@ namespace Britero.Sipc.Dde {
 
 							// A terminate from the peer ends the wait and drops the connection.
 							this.CleanUp();
-							break;
+							throw new DdeException("DDE コマンドを実行できません。"
+								+ "DDE サーバーが接続を切断しました。");
 
 						}
 						else {
@@ -171,8 +177,10 @@ namespace Britero.Sipc.Dde {
 							this.WndProc(ref _msg);
 						}
 
-						// GetMessage returns zero on WM_QUIT, and that ends the wait as well.
+						// GetMessage returns zero on WM_QUIT, and that ends the wait as well; the quit
+						// is posted again for the application's own message loop.
 						if (isExitOrErr == 0) {
+							Win32.PostQuitMessage((int)msg.wParam);
 							break;
 						}
 					}

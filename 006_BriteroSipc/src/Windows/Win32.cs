@@ -15,6 +15,9 @@ namespace Britero.Sipc.Windows {
 		[DllImport("user32", SetLastError=true)]
 		public static extern bool KillTimer(IntPtr hWnd, IntPtr idEvent);
 
+		[DllImport("user32")]
+		public static extern void PostQuitMessage(int exitCode);
+
 		/// <summary>
 		/// 名前付きの共有メモリ (ファイルマッピング) の API です。
 		/// </summary>
@@ -69,6 +72,12 @@ namespace Britero.Sipc.Windows {
 
 			[DllImport("user32")]
 			public static extern IntPtr PackDDElParam(int msg, UIntPtr low, IntPtr high);
+
+			[DllImport("user32")]
+			public static extern bool UnpackDDElParam(int msg, IntPtr lParam, out UIntPtr low, out UIntPtr high);
+
+			[DllImport("user32")]
+			public static extern bool FreeDDElParam(int msg, IntPtr lParam);
 		}
 	}
 }
