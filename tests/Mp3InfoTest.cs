@@ -2,6 +2,7 @@ using System.IO;
 using System.Text;
 using Britero.Lib.Mp3.Info;
 using Britero.Lib.Mp3.Info.Mpeg;
+using Britero.Lib.Mp3.Info.Util;
 using NUnit.Framework;
 
 namespace Kki.Tests
@@ -28,6 +29,29 @@ namespace Kki.Tests
 			Assert.AreEqual(100 * 1152 / 44100.0, info.MpegSeconds, 0.001);
 			Assert.IsFalse(info.UsesVBR);
 			Assert.AreEqual(100 * 417, info.GetMpegDataSize());
+			// a frame over 500 bytes is cut short, and the frames after it are still read
+			TestMp3.Write(file, "Title", new string('A', 600), "Album", 1, 1);
+			info = Mp3Info.Get(file, Encoding.Default, null, true);
+			Assert.AreEqual(new string('A', 499), info.Id3Artist);
+			Assert.AreEqual("Album", info.Id3Album);
+		}
+
+		[Test]
+		public void ByteBufferReadsWhatIsAskedFromWhereItSeeks()
+		{
+			string file = Path.Combine(Path.GetTempPath(), "kki-bytes.bin");
+			File.WriteAllBytes(file, new byte[] { 1, 2, 3, 4, 5 });
+			using (FileStream fs = File.OpenRead(file))
+			{
+				ByteBuffer bb = new ByteBuffer(fs, 5);
+				byte[] buf = new byte[4];
+				Assert.AreEqual(2, bb.Read(buf, 0, 2));
+				Assert.AreEqual(new byte[] { 1, 2, 0, 0 }, buf);
+				// seeking back past the start stops at the start
+				bb.Seek(-10, SeekOrigin.End);
+				Assert.AreEqual(4, bb.Read(buf, 0, 4));
+				Assert.AreEqual(new byte[] { 1, 2, 3, 4 }, buf);
+			}
 		}
 
 		[Test]

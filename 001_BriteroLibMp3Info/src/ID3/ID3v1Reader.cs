@@ -25,7 +25,7 @@ namespace Britero.Lib.Mp3.Info.ID3 {
 		private const int    ID3v1COMMENTLEN        = 28;
 		/// <summary>
 		/// When the byte here is zero, the next byte holds a track number and the comment field is
-		/// limited to 28 bytes.
+		/// limited to 28 bytes; otherwise (ID3v1.0) the comment has all 30.
 		/// </summary>
 		private const int    ID3v1TRACKNUMBERZERO   = 125;
 		private const int    ID3v1TRACKNUMBEROFS    = 126;
@@ -64,7 +64,8 @@ namespace Britero.Lib.Mp3.Info.ID3 {
 				mp3info.Id3Year = int.Parse(RemoveByteZero(encoding.GetString(tag_buf, ID3v1YEAROFS, ID3v1YEARLEN)).Trim());
 			}
 			catch (Exception) {}
-			mp3info.Id3Comment = RemoveByteZero(encoding.GetString(tag_buf, ID3v1COMMENTOFS, ID3v1COMMENTLEN)).Trim();
+			mp3info.Id3Comment = RemoveByteZero(encoding.GetString(tag_buf, ID3v1COMMENTOFS,
+				tag_buf[ID3v1TRACKNUMBERZERO] == 0 ? ID3v1COMMENTLEN : ID3v1COMMENTLEN + 2)).Trim();
 			mp3info.Id3TrackNumber = 0;
 			if (tag_buf[ID3v1TRACKNUMBERZERO] == 0) {
 				mp3info.Id3TrackNumber = tag_buf[ID3v1TRACKNUMBEROFS];

@@ -88,7 +88,7 @@ namespace Britero.Lib.Mp3.Info.ID3 {
 				mp3info.Id3v2HeaderLength = iTagLen;
 				// The header and tag size are set before the checks below that stop early, so the
 				// audio position is known even when the frames are not read.
-				mp3info.MpegFramesFileOffset = iTagLen + header_buf.Length;
+				mp3info.MpegFramesFileOffset = iTagLen + header_buf.Length + (bf4 ? 10 : 0);
 				mp3info.HasID3v2Tag = true;
 
 				// The 0x40 bit and the two low flag bits cause an early return. Title, artist and
@@ -107,7 +107,7 @@ namespace Britero.Lib.Mp3.Info.ID3 {
 
 				// The 4-byte size counts itself, so the seek skips only what remains of the
 				// extended header.
-				if (bf3 && iTagVersion >= 0x300) {
+				if (bf2 && iTagVersion >= 0x300) {
 					// 拡張ヘッダがある、しかもバイト数が足りていれば
 
 					// サイズ読み取り
@@ -511,7 +511,8 @@ namespace Britero.Lib.Mp3.Info.ID3 {
 			}
 
 			/// <summary>
-			/// At most 500 bytes are read, so longer frame text is cut short.
+			/// At most 500 bytes are read, so longer frame text is cut short; the buffer is left at
+			/// the next frame header either way.
 			/// </summary>
 			public byte[] GetData() {
 				int bufferLength = this.DataLength;
@@ -525,6 +526,7 @@ namespace Britero.Lib.Mp3.Info.ID3 {
 				byte[] ret       = new byte[bufferLength];
 				m_ByteBuffer.Seek(this.DataStart, SeekOrigin.Begin);
 				m_ByteBuffer.Read(ret, 0, ret.Length);
+				m_ByteBuffer.Seek(this.DataStart + this.DataLength, SeekOrigin.Begin);
 				return ret;
 			}
 
@@ -601,7 +603,7 @@ namespace Britero.Lib.Mp3.Info.ID3 {
 				}
 
 				int sz = GetSize7_4(buffer, 4);
-				Frame ret = new Frame(frameid, 10, (buffer[9] & 0x40) != 0, (buffer[9] & 0x80) != 0, sup, sup.Position, sz);
+				Frame ret = new Frame(frameid, 10, (buffer[9] & 0x04) != 0, (buffer[9] & 0x08) != 0, sup, sup.Position, sz);
 				sup.Seek(sz, SeekOrigin.Current);
 				return ret;
 			}

@@ -61,6 +61,9 @@ namespace Britero.Lib.Mp3.Info.Util {
 				break;
 			case SeekOrigin.End:
 				m_Position = m_Length + position;
+				if (m_Position < 0) {
+					m_Position = 0;
+				}
 				break;
 			case SeekOrigin.Current:
 				m_Position += position;
@@ -73,13 +76,13 @@ namespace Britero.Lib.Mp3.Info.Util {
 		}
 
 		/// <summary>
-		/// Only the index argument is used as a limit; the length argument is ignored, so reading
-		/// always runs to the end of buf or of the data.
+		/// Reads at most length bytes into buf from index, stopping early at the end of buf or of
+		/// the data.
 		/// </summary>
 		public int Read(byte[] buf, int index, int length) {
 			int r = 0;
 			if (!m_UseMpegAsync) {
-				while (m_Position < m_Length && index < buf.Length) {
+				while (m_Position < m_Length && index < buf.Length && r < length) {
 					buf[index++] = m_Buf[m_Position++];
 					r++;
 				}
@@ -87,7 +90,7 @@ namespace Britero.Lib.Mp3.Info.Util {
 			else {
 				byte prev = 0x00;
 				byte curr = 0x00;
-				while (m_Position < m_Length && index < buf.Length) {
+				while (m_Position < m_Length && index < buf.Length && r < length) {
 					curr = m_Buf[m_Position++];
 					// In the 0x80 mode, a zero byte right after 0xFF is dropped. A pair split
 					// across two calls is not detected, because prev restarts at 0 on every call.
