@@ -20,65 +20,65 @@ namespace Britero.MPlayer {
         /// <summary>
         /// 再生可能かどうか取得する
         /// </summary>
-        public bool CanPlay {
-            // The Can* answers are false here and, as non-virtual members, cannot be overridden,
-            // so every subclass reports each optional operation as unsupported.
+        public virtual bool CanPlay {
+            // The Can* answers are false here; a subclass that supports an operation overrides
+            // both its Can* property and its method.
             get { return false; }
         }
 
         /// <summary>
         /// 停止可能かどうか
         /// </summary>
-        public bool CanStop {
+        public virtual bool CanStop {
             get { return false; }
         }
 
         /// <summary>
         /// 一時停止可能かどうか取得する
         /// </summary>
-        public bool CanPause {
+        public virtual bool CanPause {
             get { return false; }
         }
 
         /// <summary>
         /// 次の曲に進めるかどうか取得する
         /// </summary>
-        public bool CanNext {
+        public virtual bool CanNext {
             get { return false; }
         }
 
         /// <summary>
         /// 前の曲に戻れるかどうか取得する
         /// </summary>
-        public bool CanPrevious {
+        public virtual bool CanPrevious {
             get { return false; }
         }
 
         /// <summary>
         /// ファイルを直接再生できるかどうか取得する
         /// </summary>
-        public bool CanPlayFile {
+        public virtual bool CanPlayFile {
             get { return false; }
         }
 
         /// <summary>
         /// ファイルを直接プレイリストに入れられるかどうか取得する
         /// </summary>
-        public bool CanEnqueueFile {
+        public virtual bool CanEnqueueFile {
             get { return false; }
         }
 
         /// <summary>
         /// プレイリスト内にある音楽ファイルのリストを取得可能かどうか取得する
         /// </summary>
-        public bool CanGetMusicFiles {
+        public virtual bool CanGetMusicFiles {
             get { return false; }
         }
 
         /// <summary>
         /// 現在再生中の音楽ファイルを取得可能かどうか取得する
         /// </summary>
-        public bool CanGetCurrentMusicFile {
+        public virtual bool CanGetCurrentMusicFile {
             get { return false; }
         }
 
@@ -86,7 +86,7 @@ namespace Britero.MPlayer {
         /// 再生する
         /// </summary>
         /// <exception cref="NotSupportedException">再生がサポートされていない時にスローされます</exception>
-        public void Play() {
+        public virtual void Play() {
             // This always throws, which matches CanPlay returning false. A caller is expected to
             // check the Can* property before calling.
             throw new NotSupportedException();
@@ -96,7 +96,7 @@ namespace Britero.MPlayer {
         /// 停止する
         /// </summary>
         /// <exception cref="NotSupportedException">停止がサポートされていない時にスローされます</exception>
-        public void Stop() {
+        public virtual void Stop() {
             // This always throws, in line with CanStop returning false.
             throw new NotSupportedException();
         }
@@ -105,7 +105,7 @@ namespace Britero.MPlayer {
         /// 一時停止する
         /// </summary>
         /// <exception cref="NotSupportedException">一時停止がサポートされていない時にスローされます</exception>
-        public void Pause() {
+        public virtual void Pause() {
             // This always throws, in line with CanPause returning false.
             throw new NotSupportedException();
         }
@@ -114,7 +114,7 @@ namespace Britero.MPlayer {
         /// 次の曲にすすめる
         /// </summary>
         /// <exception cref="NotSupportedException">次に進むがサポートされていない時にスローされます</exception>
-        public void Next() {
+        public virtual void Next() {
             // This always throws, in line with CanNext returning false.
             throw new NotSupportedException();
         }
@@ -123,7 +123,7 @@ namespace Britero.MPlayer {
         /// 前の曲に戻る
         /// </summary>
         /// <exception cref="NotSupportedException">前に戻るがサポートされていない時にスローされます</exception>
-        public void Previous() {
+        public virtual void Previous() {
             // This always throws, in line with CanPrevious returning false.
             throw new NotSupportedException();
         }
@@ -133,7 +133,7 @@ namespace Britero.MPlayer {
         /// </summary>
         /// <param name="filename">再生するファイル名</param>
         /// <exception cref="NotSupportedException">ファイルを直接再生がサポートされていない時にスローされます</exception>
-        public void PlayFile(string filename) {
+        public virtual void PlayFile(string filename) {
             // The file name is never read. The call throws whatever is passed, including null, in
             // line with CanPlayFile returning false.
             throw new NotSupportedException();
@@ -144,7 +144,7 @@ namespace Britero.MPlayer {
         /// </summary>
         /// <param name="filename">プレイリストに入れるファイル名</param>
         /// <exception cref="NotSupportedException">ファイルを直接再生がサポートされていない時にスローされます</exception>
-        public void EnqueueFile(string filename) {
+        public virtual void EnqueueFile(string filename) {
             // The file name is never read. The call throws whatever is passed, in line with
             // CanEnqueueFile returning false.
             throw new NotSupportedException();
@@ -154,7 +154,7 @@ namespace Britero.MPlayer {
         /// プレイリストに登録されている音楽データを列挙する
         /// </summary>
         /// <returns>列挙子</returns>
-        public string[] GetMusicFiles() {
+        public virtual string[] GetMusicFiles() {
             // This throws instead of returning an empty array, in line with CanGetMusicFiles
             // returning false.
             throw new NotSupportedException();
@@ -164,7 +164,7 @@ namespace Britero.MPlayer {
         /// 現在再生中の音楽データを取得する
         /// </summary>
         /// <returns>現在再生中の音楽データ</returns>
-        public string GetCurrentMusicFile() {
+        public virtual string GetCurrentMusicFile() {
             // This throws instead of returning null, in line with CanGetCurrentMusicFile returning
             // false.
             throw new NotSupportedException();
