@@ -150,6 +150,56 @@ namespace Kki.Tests
 			Assert.AreEqual(1, Find<SongView>(form).Items.Count);
 			tree.SelectedNode = Node("Rock");
 			Assert.AreEqual(0, Find<SongView>(form).Items.Count);
+			// another database replaces the tree
+			string other = Path.Combine(home, "other");
+			Directory.CreateDirectory(other);
+			XPodDb db = XPodDb.CreateDbFromXPod(other, new Id3V1SimpleGenreManager(), 1);
+			db.Open();
+			tree.XPodDb = db;
+			StringAssert.StartsWith("iPod (0)", tree.Nodes[0].Text);
+			db.Close();
+		}
+
+		[Test]
+		public void LongSongListLeavesNoBusyCursor()
+		{
+			string[] files = new string[101];
+			for (int i = 0; i < files.Length; i++)
+				files[i] = TestMp3.Write(Path.Combine(music, i + ".mp3"), "T" + i, "Artist", "Album", 1, i);
+			form.ProcessCommand(new ArgCommand.Add(files));
+			Find<PlayListView>(form).SelectedNode = Find<PlayListView>(form).Nodes[0];
+			SongView songs = Find<SongView>(form);
+			Assert.AreEqual(101, songs.Items.Count);
+			Assert.AreEqual(Cursors.Default, songs.Cursor);
+		}
+
+		[Test]
+		public void ChangedSongFileIsShownAndWritten()
+		{
+			string one = Mp3("One", 1);
+			File.SetLastWriteTime(one, DateTime.Now.AddHours(-1));
+			form.ProcessCommand(new ArgCommand.Add(new string[] { one }));
+			PlayListView tree = Find<PlayListView>(form);
+			tree.SelectedNode = tree.Nodes[0];
+			SongView songs = Find<SongView>(form);
+			// the settings keep watching off; the database offers it
+			form.XPodDb.WatchSongFiles = true;
+			Control.CheckForIllegalCrossThreadCalls = true;
+			try
+			{
+				TestMp3.Write(form.XPodDb.Songs[0].IPodFilenameFullPath, "Changed", "Artist", "Album", 10, 1);
+				for (int i = 0; i < 100 && songs.Items[0].Text != "Changed"; i++)
+				{
+					Application.DoEvents();
+					Thread.Sleep(50);
+				}
+				Assert.AreEqual("Changed", songs.Items[0].Text);
+				Assert.IsTrue(form.XPodDb.Saved);
+			}
+			finally
+			{
+				Control.CheckForIllegalCrossThreadCalls = false;
+			}
 		}
 
 		[Test]
@@ -175,6 +225,11 @@ namespace Kki.Tests
 			Assert.IsTrue(paste.Enabled);
 			paste.PerformClick();
 			Assert.AreEqual(3, form.XPodDb.PlayLists[0].Songs.Count);
+			// closing clears this program's data from the clipboard, also when no copy of it is kept
+			MyClipboard.ClearIfMine();
+			Clipboard.SetDataObject(new DataObjectEx().GetDataObject());
+			MyClipboard.ClearIfMine();
+			Assert.IsFalse(new DataObjectEx(Clipboard.GetDataObject()).Mine);
 			IProcessing deleter = form.IPodFolderInfo.GetSongDeleter(form.IPodFolderInfo.GetSongs());
 			deleter.Process += delegate(object sender, ProcessEventArgs e) { e.Cancel = e.Position == 1; };
 			deleter.DoProcess();
@@ -242,6 +297,10 @@ namespace Kki.Tests
 			ExportForm export = new ExportForm();
 			export.Show();
 			export.Controls.Find("TextBoxExportPath", true)[0].Text = home;
+			ComboBox.ObjectCollection variables = ((ComboBox)export.Controls.Find("ComboBoxVariables", true)[0]).Items;
+			for (int i = 0; i < variables.Count; i++)
+				for (int j = 0; j < i; j++)
+					Assert.AreNotEqual(variables[j].ToString().Split(' ')[0], variables[i].ToString().Split(' ')[0]);
 			export.Close();
 			Assert.AreEqual(home, INI.Instance.ExportPath);
 		}

@@ -249,6 +249,8 @@ namespace XPod.GUI
                 INI.Instance.Export["height"].GetInt32(200) 
                 );
             ClientSize = size;
+            if (INI.Instance.Export["maximized"].GetBool(false))
+                WindowState = FormWindowState.Maximized;
 
             Refresh();
         }
@@ -266,7 +268,7 @@ namespace XPod.GUI
         private static readonly VariableItem[] VARIABLES = new VariableItem[]{
                                                       new VariableItem("T", "タイトル"),
                                                       new VariableItem("A", "アルバム"),
-                                                      new VariableItem("T", "アーティスト"),
+                                                      new VariableItem("R", "アーティスト"),
                                                       new VariableItem("N", "トラック"),
                                                       new VariableItem("N:00", "トラック（２桁）"),
                                                       new VariableItem("G", "ジャンル"),

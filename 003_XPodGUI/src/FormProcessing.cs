@@ -153,6 +153,7 @@ namespace XPod.GUI
         form.InvokeSetProcess = new SetProcessDelegate(form.SetProcess);
         // This blocks until the worker posts Close.
         form.ShowDialog(parent);
+        form.Dispose();
         if (parent != null)
           parent.Focus();
 

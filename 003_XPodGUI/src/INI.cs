@@ -108,9 +108,8 @@ namespace XPod.GUI {
 
 		public bool SkipIfSongAlreadyExistsInPlayList {
 			get {
-				// Even when the stored flag is true, this reports false while SongFindOptions is
-				// None, because a song cannot be found in the playlist without a search.
-				return Global ["skipIfSongAlreadyExistsInPlayList"].GetBool (true) && (SongFindOptions != SongFinder.FindOptions.None);
+				// The stored flag as it is; the file accepter ignores it while SongFindOptions is None.
+				return Global ["skipIfSongAlreadyExistsInPlayList"].GetBool (true);
 			}
 			set {
 				Global ["skipIfSongAlreadyExistsInPlayList"].Write (value);

@@ -79,6 +79,7 @@ namespace XPod.GUI
 		{
 			if (disposing)
 			{
+				Application.Idle -= new EventHandler(Application_Idle);
 				if (components != null)
 				{
 					components.Dispose();
@@ -475,6 +476,8 @@ namespace XPod.GUI
 			// listViewFilesWidth7, and 40 is used for any that are missing.
 			for (int i = 0; i < this.ListViewFiles.Columns.Count; i++)
 				ListViewFiles.Columns[i].Width = ((IIniValue)INI.Instance.Import["listViewFilesWidth" + i]).GetInt32(40);
+			if (((IIniValue)INI.Instance.Import["maximized"]).GetBool(false))
+				WindowState = FormWindowState.Maximized;
 
 			this.Refresh();
 		}

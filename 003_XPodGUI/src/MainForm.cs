@@ -1021,7 +1021,7 @@ namespace XPod.GUI
 				IMusicPlayer player = INI.Instance.PlayerFactory.GetPlayer();
 				// Prefers enqueueing all files at once and falls back to only the first selected
 				// song.
-				if (player.CanPlayFile && Target.SongView.SelectedIndices.Count > 0)
+				if (player.CanEnqueueFile && Target.SongView.SelectedIndices.Count > 0)
 				{
 					if (player.CanEnqueueFiles)
 					{
@@ -2041,6 +2041,8 @@ namespace XPod.GUI
             // One-shot timer: each song change restarts the wait, and the refresh runs once after
             // changes stop.
             m_SongChangeTimer.AutoReset = false;
+            // The refresh touches the controls, so it runs on this form's thread.
+            m_SongChangeTimer.SynchronizingObject = this;
             m_SongChangeTimer.Elapsed += new System.Timers.ElapsedEventHandler(SongChangeTimer_Elapsed);
 		
 			// commands
@@ -2390,6 +2392,7 @@ namespace XPod.GUI
 					m_XPodDb.WatchSongFiles = INI.Instance.WatchSongFiles;
 					m_XPodDb.DontDeleteFiles = INI.Instance.DontDeleteFiles;
 					m_XPodDb.SongFinderOptions = INI.Instance.SongFindOptions;
+					m_XPodDb.SynchronizingObject = this;
 					m_XPodDb.Open();
 					if (INI.Instance.RescanTagsOnConnect)
 					{
@@ -2565,6 +2568,8 @@ namespace XPod.GUI
 			// サイズ
 			this.PlayListView.RestoreLayout( INI.Instance.PlayListView );
 			this.SongView.RestoreLayout( INI.Instance.SongView );
+			if ( INI.Instance.Window[ "maximized" ].GetBool( false ) )
+				this.WindowState = FormWindowState.Maximized;
 	
 			this.Refresh();
 		}

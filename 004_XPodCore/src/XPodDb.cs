@@ -96,6 +96,7 @@ namespace XPod.Core
 		private int					m_NumberOfBackups;
 		private FileSystemWatcher	m_SongWatcher = null;
 		private bool				m_WatchSongFiles = true;
+		private System.ComponentModel.ISynchronizeInvoke	m_SynchronizingObject = null;
 
 		private bool				m_DontDeleteFiles = true;
 
@@ -278,6 +279,22 @@ namespace XPod.Core
 			}
 		}
 
+		/// <summary>
+		/// Song file changes are handled on this object's thread, so they do not race the
+		/// thread that uses the database. Set it before Open.
+		/// </summary>
+		public System.ComponentModel.ISynchronizeInvoke SynchronizingObject
+		{
+			get
+			{
+				return m_SynchronizingObject;
+			}
+			set
+			{
+				m_SynchronizingObject = value;
+			}
+		}
+
 		public bool DontDeleteFiles
 		{
 			get
@@ -371,6 +388,7 @@ namespace XPod.Core
 			m_SongWatcher.IncludeSubdirectories				= true;
 			m_SongWatcher.EnableRaisingEvents				= this.WatchSongFiles;
 			m_SongWatcher.NotifyFilter						= NotifyFilters.LastWrite;
+			m_SongWatcher.SynchronizingObject				= this.SynchronizingObject;
 			m_SongWatcher.Changed							+= new FileSystemEventHandler(SongFIle_Changed);
 		}
 		
@@ -867,6 +885,8 @@ namespace XPod.Core
 			if (m_SongWatcher != null)
 			{
 				this.m_SongWatcher.EnableRaisingEvents = false;
+				this.m_SongWatcher.Changed -= new FileSystemEventHandler(SongFIle_Changed);
+				this.m_SongWatcher.Dispose();
 				this.m_SongWatcher = null;
 			}
 

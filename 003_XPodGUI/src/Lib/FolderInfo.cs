@@ -196,8 +196,9 @@ namespace XPod.GUI.Lib
 					{
 						exes.Add(ex);
 					}
-					catch(Exception)
+					catch(Exception ex)
 					{
+						exes.Add(ex);
 					}
 				}
 				// All collected messages are joined with "\n" into one exception, raised only
@@ -273,7 +274,10 @@ namespace XPod.GUI.Lib
 				this.m_Filenames = filenames;
 				this.m_PlayList = list;
 
-				this.m_SkipIfSongAlreadyExistsInPlayList = INI.Instance.SkipIfSongAlreadyExistsInPlayList;
+				// A song cannot be found in the playlist without a search, so the flag counts only
+				// while SongFindOptions is not None.
+				this.m_SkipIfSongAlreadyExistsInPlayList = INI.Instance.SkipIfSongAlreadyExistsInPlayList
+					&& INI.Instance.SongFindOptions != SongFinder.FindOptions.None;
 				// Shortcuts are resolved to their targets here. The caller's array is overwritten
 				// in place.
 				for(int i = 0; i < this.m_Filenames.Length; i++)

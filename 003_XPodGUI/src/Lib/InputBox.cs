@@ -119,11 +119,13 @@ namespace XPod.GUI.Lib
 			// Selecting the default text lets the user's first keystroke replace it.
 			dlg.TextBox1.SelectAll();
 			DialogResult result = dlg.ShowDialog(parent);
+			string text = dlg.TextBox1.Text;
+			dlg.Dispose();
 			if(result != DialogResult.OK)
 			{
 				return null;
 			}
-			return dlg.TextBox1.Text;
+			return text;
 		}
 
 		private void ButtonOK_Click(object sender, System.EventArgs e)

@@ -40,7 +40,8 @@ namespace XPod.GUI.Lib
 		private static DataObjectEx lastCopied = null;
 
 		public static void ClearIfMine(){
-			if (GetDataObjectEx().Mine){
+			// The clipboard itself is read, since the kept object may already be gone.
+			if (new DataObjectEx(Clipboard.GetDataObject()).Mine){
 				lastCopied = null;
 				// Only clears the clipboard while it still holds our data, so text copied by
 				// another program is left alone.

@@ -344,8 +344,12 @@ namespace XPod.GUI.Lib
 
 			this.BeginUpdate();
 			try{
-				// Nodes are only built when the tree is empty, so setting the same database again
-				// keeps the tree and only restores the selection.
+				// Nodes are only built when the tree is empty or shows another database, so setting
+				// the same database again keeps the tree and only restores the selection.
+				if (this.Nodes.Count > 0 && ((FolderInfo)this.Nodes[0].Tag).FolderFactory.XPodDb != m_XPodDb){
+					this.SelectedNode = null;
+					this.Nodes.Clear();
+				}
 				if (this.Nodes.Count == 0){
 					m_RootNode = MakeNode(FolderInfoFactory.Root);
 					this.Nodes.Add(m_RootNode);

@@ -740,11 +740,12 @@ namespace XPod.GUI.Lib
 			item.SubItems.Add( song.Year.ToString() );
 			item.SubItems.Add( song.BitRate.ToString() );
 			{
-				// The duration is converted into a time of day so it can be formatted as m:ss. For
-				// example, 245300 ms gives 4:05, with the milliseconds dropped.
+				// The duration is converted into a time of day so it can be formatted as m:ss, or
+				// H:mm:ss from an hour on. For example, 245300 ms gives 4:05, with the
+				// milliseconds dropped.
 				System.DateTime d = System.DateTime.Today+new System.TimeSpan(0,0,0
 					,(song.DurationInMilliSeconds/1000),(song.DurationInMilliSeconds%1000));
-				item.SubItems.Add( d.ToString("m:ss") );
+				item.SubItems.Add( d.ToString(song.DurationInMilliSeconds >= 3600000 ? "H:mm:ss" : "m:ss") );
 			}
 			item.SubItems.Add( song.FileSize.ToString("#,##0") );
 			item.SubItems.Add( song.FileDate.ToString("yyyy/MM/dd HH:mm:ss") );
@@ -827,6 +828,7 @@ namespace XPod.GUI.Lib
 					this.Items.Add( MakeItem( si ) );
 				}
 			} finally {
+				this.Cursor = Cursors.Default;
 				this.EndUpdate();
 				System.Windows.Forms.Cursor.Current = oldcur;
 				OnStatusMessage("");
