@@ -108,6 +108,11 @@ namespace Kki.Tests
 			Song first = db.Songs.AddNewSong(file);
 			Assert.AreSame(first, db.Songs.AddNewSong(file));
 			Assert.AreEqual(1, db.Songs.Count);
+			// a song file cut short on the iPod no longer matches its MPEG data
+			db.SongFinderOptions = SongFinder.FindOptions.MpegData;
+			using (FileStream fs = new FileStream(first.IPodFilenameFullPath, FileMode.Open))
+				fs.SetLength(fs.Length / 2);
+			Assert.AreNotSame(first, db.Songs.AddNewSong(file));
 			db.Close();
 		}
 

@@ -309,12 +309,12 @@ namespace XPod.Core
 						// Each read is capped at the bytes still left, so data after the MPEG
 						// frames is never compared.
 						int reallen = songstream.Read(buf0, 0, leftdatasize<buflen?leftdatasize:buflen);
-						// A short song file ends the loop early and the match still returns true.
+						// A song file shorter than its MPEG data differs from the file.
 						if (reallen == 0)
-							break;
-						// This read asks for a full buffer and its count is ignored; only the
-						// first reallen bytes of buf1 are compared.
-						fileinfostream.Read(buf1, 0, buflen);
+							return false;
+						// The file is read in step with the song, and a short read is a mismatch.
+						if (fileinfostream.Read(buf1, 0, reallen) != reallen)
+							return false;
 						leftdatasize -= reallen;
 						for (int i=0; i<reallen; ++i)
 							if (buf0[i] != buf1[i])

@@ -300,7 +300,7 @@ namespace XPod.Core
 			{
 				throw new
 					XPodInvalidOperationException(string.Format(
-					"ファイル '{0}' を追加できません。" + ex.Message, filename), ex);
+					"ファイル '{0}' を追加できません。{1}", filename, ex.Message), ex);
 			}
 		}
 	}

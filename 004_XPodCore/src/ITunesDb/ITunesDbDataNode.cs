@@ -1390,7 +1390,7 @@ namespace XPod.Core.ITunesDb
 				this.IsFirstMhodInMhyp,
 				this.Unknown2,
 				this.Unknown3,
-				this.Unknown3,
+				this.Unknown4,
 				Util.ENCODING_DATA.GetByteCount(this.DataString),
 				this.DataString);
 		}
