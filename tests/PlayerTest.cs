@@ -59,7 +59,9 @@ namespace Kki.Tests
 		[Test]
 		public void TagEditorStartsProgramWithFiles()
 		{
-			new SimpleTagEditor(script, false).EditFilesTag(new string[] { "/music/a.mp3" });
+			SimpleTagEditor editor = new SimpleTagEditor(script, false);
+			Assert.IsTrue(editor.CanEditFilesTag);
+			editor.EditFilesTag(new string[] { "/music/a.mp3" });
 			CollectionAssert.AreEqual(new string[] { "/music/a.mp3" }, Recorded());
 		}
 

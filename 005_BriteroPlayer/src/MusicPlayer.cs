@@ -501,6 +501,7 @@ public abstract class MusicPlayerBase : IMusicPlayer {
       process.Start();
     }
     catch(Exception e) {
+      process.Dispose();
       string message = "";
       // The missing-file check comes first, so a Win32Exception caused by a missing file is not
       // reported as an over-long argument.
@@ -510,7 +511,12 @@ public abstract class MusicPlayerBase : IMusicPlayer {
     }
     // Waits for the started program to reach an idle input state before returning, so a following
     // IsOpen check can see its window or mutex. This can throw if the program has no message loop.
-    process.WaitForInputIdle();
+    try {
+      process.WaitForInputIdle();
+    }
+    finally {
+      process.Dispose();
+    }
   }
 
 

@@ -41,6 +41,13 @@ public class SimpleTagEditor : MusicPlayerBase {
     get { return true; }
   }
 
+  /// <summary>
+  /// タグ編集をサポートしています。
+  /// </summary>
+  public override bool CanEditFilesTag {
+    get { return true; }
+  }
+
 
 
 
@@ -50,8 +57,6 @@ public class SimpleTagEditor : MusicPlayerBase {
   /// <param name="filenames">タグ編集ファイル</param>
   public override void EditFilesTag(string[] filenames) {
     if( filenames == null ) throw EF.ArgumentNullException("filenames");
-    // Only EditFilesTag is overridden, and CanEditFilesTag stays false from the base class.
-    // Callers that check the flag will therefore never reach this method.
     SendFiles(filenames);
   }
 
