@@ -223,6 +223,54 @@ namespace Britero.Lib.WinUtil
 		/// <summary>
 		/// ショートカットの内容を含まないデフォルト値に設定します。
 		/// </summary>
+		/// <summary>
+		/// The link's hot key holds the key code in its low byte and the modifiers in its high
+		/// byte (1 Shift, 2 Ctrl, 4 Alt).
+		/// </summary>
+		private static Keys ToKeys(short hotKey)
+		{
+			Keys keys = (Keys)(hotKey & 0xFF);
+			if ((hotKey & 0x100) != 0) keys |= Keys.Shift;
+			if ((hotKey & 0x200) != 0) keys |= Keys.Control;
+			if ((hotKey & 0x400) != 0) keys |= Keys.Alt;
+			return keys;
+		}
+
+		private static short ToHotKey(Keys keys)
+		{
+			int hotKey = (int)(keys & Keys.KeyCode) & 0xFF;
+			if ((keys & Keys.Shift) != 0) hotKey |= 0x100;
+			if ((keys & Keys.Control) != 0) hotKey |= 0x200;
+			if ((keys & Keys.Alt) != 0) hotKey |= 0x400;
+			return (short)hotKey;
+		}
+
+		/// <summary>
+		/// The link's show command is an SW_ code: 0 hide, 1 normal, 3 maximized, 2 and 7
+		/// minimized.
+		/// </summary>
+		private static ProcessWindowStyle ToWindowStyle(int showCmd)
+		{
+			switch (showCmd)
+			{
+				case 0: return ProcessWindowStyle.Hidden;
+				case 2: case 6: case 7: return ProcessWindowStyle.Minimized;
+				case 3: return ProcessWindowStyle.Maximized;
+				default: return ProcessWindowStyle.Normal;
+			}
+		}
+
+		private static int ToShowCmd(ProcessWindowStyle style)
+		{
+			switch (style)
+			{
+				case ProcessWindowStyle.Hidden: return 0;
+				case ProcessWindowStyle.Minimized: return 7;
+				case ProcessWindowStyle.Maximized: return 3;
+				default: return 1;
+			}
+		}
+
 		private void Reset()
 		{
 			m_TargetPath = "";
@@ -275,10 +323,10 @@ namespace Britero.Lib.WinUtil
 						IconIndex = iconIndex;
 						short hotKey;
 						linkW.GetHotkey(out hotKey);
-						HotKey = (Keys)hotKey;
+						HotKey = ToKeys(hotKey);
 						int winStyle;
 						linkW.GetShowCmd(out winStyle);
-						WindowStyle = (ProcessWindowStyle)winStyle;
+						WindowStyle = ToWindowStyle(winStyle);
 					}
 					else
 					{
@@ -302,10 +350,10 @@ namespace Britero.Lib.WinUtil
 						IconIndex = iconIndex;
 						short hotKey;
 						linkA.GetHotkey(out hotKey);
-						HotKey = (Keys)hotKey;
+						HotKey = ToKeys(hotKey);
 						int winStyle;
 						linkA.GetShowCmd(out winStyle);
-						WindowStyle = (ProcessWindowStyle)winStyle;
+						WindowStyle = ToWindowStyle(winStyle);
 					}
 				}
 				finally
@@ -374,10 +422,10 @@ namespace Britero.Lib.WinUtil
 						ShellUtil.IShellLinkW linkW = (ShellUtil.IShellLinkW)(object)link;
 						linkW.SetArguments(Arguments);
 						linkW.SetDescription(Description);
-						linkW.SetHotkey((short)HotKey);
+						linkW.SetHotkey(ToHotKey(HotKey));
 						linkW.SetIconLocation(IconFilePath, IconIndex);
 						linkW.SetPath(TargetPath);
-						linkW.SetShowCmd((int)WindowStyle);
+						linkW.SetShowCmd(ToShowCmd(WindowStyle));
 						linkW.SetWorkingDirectory(WorkingDirectory);
 					}
 					else
@@ -385,10 +433,10 @@ namespace Britero.Lib.WinUtil
 						ShellUtil.IShellLinkA linkA = (ShellUtil.IShellLinkA)(object)link;
 						linkA.SetArguments(Arguments);
 						linkA.SetDescription(Description);
-						linkA.SetHotkey((short)HotKey);
+						linkA.SetHotkey(ToHotKey(HotKey));
 						linkA.SetIconLocation(IconFilePath, IconIndex);
 						linkA.SetPath(TargetPath);
-						linkA.SetShowCmd((int)WindowStyle);
+						linkA.SetShowCmd(ToShowCmd(WindowStyle));
 						linkA.SetWorkingDirectory(WorkingDirectory);
 					}
 					// Written only after every property is set, so a throwing setter leaves the
