@@ -45,8 +45,8 @@ namespace Britero.Lib.Mp3.Info.ID3 {
 				// Tag version
 				int iTagVersion = 0;
 				// フラグ
-				bool bf1, bf2, bf3, bf4;
-				bf1 = bf2 = bf3 = bf4 = false;
+				bool bUnsynchronisation, bExtendedHeader, bExperimental, bFooter;
+				bUnsynchronisation = bExtendedHeader = bExperimental = bFooter = false;
 
 				//
 				// Headerを読み込み要件を満たしているか確認
@@ -80,20 +80,20 @@ namespace Britero.Lib.Mp3.Info.ID3 {
 				// Flag field
 				{
 					byte flag = header_buf[5];
-					bf1 = (flag & 0x80) != 0;
-					bf2 = (flag & 0x40) != 0;
-					bf3 = (flag & 0x20) != 0;
-					bf4 = (flag & 0x10) != 0;
+					bUnsynchronisation = (flag & 0x80) != 0;
+					bExtendedHeader = (flag & 0x40) != 0;
+					bExperimental = (flag & 0x20) != 0;
+					bFooter = (flag & 0x10) != 0;
 				}
 				mp3info.Id3v2HeaderLength = iTagLen;
 				// The header and tag size are set before the checks below that stop early, so the
 				// audio position is known even when the frames are not read.
-				mp3info.MpegFramesFileOffset = iTagLen + header_buf.Length + (bf4 ? 10 : 0);
+				mp3info.MpegFramesFileOffset = iTagLen + header_buf.Length + (bFooter ? 10 : 0);
 				mp3info.HasID3v2Tag = true;
 
 				// The 0x40 bit and the two low flag bits cause an early return. Title, artist and
 				// the other fields then remain as they were before this call.
-				if (bf2 || (header_buf[5] & 0x03) != 0) {
+				if (bExtendedHeader || (header_buf[5] & 0x03) != 0) {
 					// 拡張ヘッダがあるか、非シンクセーフな Tag は読みません。
 					return;
 				}
@@ -102,12 +102,12 @@ namespace Britero.Lib.Mp3.Info.ID3 {
 				// Frames まで読み戻る
 				//
 
-				ByteBuffer bb = new ByteBuffer(st, iTagLen, bf1);
+				ByteBuffer bb = new ByteBuffer(st, iTagLen, bUnsynchronisation);
 				int iExtendedHeaderLength = 0;
 
 				// The 4-byte size counts itself, so the seek skips only what remains of the
 				// extended header.
-				if (bf2 && iTagVersion >= 0x300) {
+				if (bExtendedHeader && iTagVersion >= 0x300) {
 					// 拡張ヘッダがある、しかもバイト数が足りていれば
 
 					// サイズ読み取り
@@ -143,15 +143,15 @@ namespace Britero.Lib.Mp3.Info.ID3 {
 				// タグのサイズから前の tag (拡張ヘッダ, footer) のサイズを引いた値でループ
 				//
 
-				int iFrameLen = iTagLen - iExtendedHeaderLength - (bf4 ? 10 : 0);
-				string id3_title = "";
+				int iFrameLen = iTagLen - iExtendedHeaderLength - (bFooter ? 10 : 0);
+				string id3_group_title = "";
 				string id3_artist = "";
 				string id3_alt_artist = "";
 				string id3_composer = "";
 				string id3_album = "";
-				string id3_id3_title = "";
+				string id3_title = "";
 				string id3_conductor = "";
-				string id3_id3_alt_title = "";
+				string id3_sub_title = "";
 				int    id3_genre_code    = -1;
 				string id3_v2_genre      = "";
 				int id3_track     = -1;
@@ -194,15 +194,15 @@ namespace Britero.Lib.Mp3.Info.ID3 {
 								break;
 							case "TT1":
 							case "TIT1":
-								id3_title = GetString(frame.GetData(), notUnicodeEncoding);
+								id3_group_title = GetString(frame.GetData(), notUnicodeEncoding);
 								break;
 							case "TT2":
 							case "TIT2":
-								id3_id3_title = GetString(frame.GetData(), notUnicodeEncoding);
+								id3_title = GetString(frame.GetData(), notUnicodeEncoding);
 								break;
 							case "TT3":
 							case "TIT3":
-								id3_id3_alt_title = GetString(frame.GetData(), notUnicodeEncoding);
+								id3_sub_title = GetString(frame.GetData(), notUnicodeEncoding);
 								break;
 							case "TAL":
 							case "TALB":
@@ -221,19 +221,19 @@ namespace Britero.Lib.Mp3.Info.ID3 {
 				}
 				// The title frames are joined with " / " in a fixed order. For example "Suite" and
 				// "Part 1" become "Suite / Part 1".
-				if (id3_id3_title.Length + id3_id3_alt_title.Length + id3_title.Length > 0) {
-					mp3info.Id3Title = id3_title;
-					if (id3_id3_title.Length > 0) {
+				if (id3_title.Length + id3_sub_title.Length + id3_group_title.Length > 0) {
+					mp3info.Id3Title = id3_group_title;
+					if (id3_title.Length > 0) {
 						if (mp3info.Id3Title.Length > 0) {
 							mp3info.Id3Title += END_FRAGMENT;
 						}
-						mp3info.Id3Title += id3_id3_title;
+						mp3info.Id3Title += id3_title;
 					}
-					if (id3_id3_alt_title.Length > 0) {
+					if (id3_sub_title.Length > 0) {
 						if (mp3info.Id3Title.Length > 0) {
 							mp3info.Id3Title += END_FRAGMENT;
 						}
-						mp3info.Id3Title += id3_id3_alt_title;
+						mp3info.Id3Title += id3_sub_title;
 					}
 				}
 
@@ -579,7 +579,7 @@ namespace Britero.Lib.Mp3.Info.ID3 {
 				// Version 2.3 frame sizes use all 8 bits of each byte, while version 2.4 sizes
 				// below use 7 bits per byte.
 				int sz = GetSize8_4(buffer, 4);
-				Frame ret = new Frame(frameid, 10, (buffer[9] & 0x40) != 0, (buffer[9] & 0x80) != 0, sup, sup.Position, sz);
+				Frame ret = new Frame(frameid, buffer.Length, (buffer[9] & 0x40) != 0, (buffer[9] & 0x80) != 0, sup, sup.Position, sz);
 				sup.Seek(sz, SeekOrigin.Current);
 				return ret;
 			}
@@ -603,7 +603,7 @@ namespace Britero.Lib.Mp3.Info.ID3 {
 				}
 
 				int sz = GetSize7_4(buffer, 4);
-				Frame ret = new Frame(frameid, 10, (buffer[9] & 0x04) != 0, (buffer[9] & 0x08) != 0, sup, sup.Position, sz);
+				Frame ret = new Frame(frameid, buffer.Length, (buffer[9] & 0x04) != 0, (buffer[9] & 0x08) != 0, sup, sup.Position, sz);
 				sup.Seek(sz, SeekOrigin.Current);
 				return ret;
 			}
