@@ -69,13 +69,13 @@ namespace Britero.MPlayer.External {
         /// </summary>
         public override bool IsOpen {
             get {
-                bool isUnlock;
+                bool createdNew;
                 Mutex mutex = null;
                 try {
                     // The name is already taken when the player holds it, so createdNew comes back
                     // false, and that means the player is running.
-                    mutex = new Mutex(true, MUTEX_NAME, out isUnlock);
-                    return !isUnlock;
+                    mutex = new Mutex(true, MUTEX_NAME, out createdNew);
+                    return !createdNew;
                 } finally {
                     // The handle is closed right away, so this check does not keep the name alive
                     // once it returns.
