@@ -144,8 +144,8 @@ public interface IMusicPlayer : IDisposable {
   /// 指定ファイル列を再生をします。
   /// （再生リストを置き換えます。）
   /// </summary>
-  /// <param name="filemanes">再生するファイル。</param>
-  void PlayFiles(string[] filemanes);
+  /// <param name="filenames">再生するファイル。</param>
+  void PlayFiles(string[] filenames);
 
   /// <summary>
   /// 指定ファイル列を再生に追加します。

@@ -102,13 +102,13 @@ public class KbMPlayer : MusicPlayerBase {
   /// </summary>
   public override bool IsOpen {
     get {
-      bool result;
+      bool createdNew;
       Mutex mutex = null;
       try {
-        // If the mutex is newly created, result is true and the player is not running. The handle
+        // If the mutex is newly created, createdNew is true and the player is not running. The handle
         // is closed at once, so this check never keeps ownership.
-        mutex = new Mutex(true, KBM_MUTEX_NAME, out result);
-        return !result;
+        mutex = new Mutex(true, KBM_MUTEX_NAME, out createdNew);
+        return !createdNew;
       }
       finally {
         if( mutex != null ) mutex.Close();
