@@ -69,7 +69,7 @@ namespace Britero.Sipc {
 			}
 			m_ServerApplicationName = serverApplicationName;
 			m_HandlerName = SipcServer.GetHandlerName(this.ServerApplicationName);
-			m_MessageName = SipcServer.GetMesasgeName(this.ServerApplicationName);
+			m_MessageName = SipcServer.GetMessageName(this.ServerApplicationName);
 			m_MessageId = SipcServer.MessageId(this.ServerApplicationName);
 		}
 
@@ -151,13 +151,13 @@ namespace Britero.Sipc {
 
 			MessageData message = new MessageData( m_HandlerName, messageName, data );
 
-			IFormatter formater = new BinaryFormatter();
-			MemoryStream formatedByteData = new MemoryStream( 16384 );
-			formater.Serialize( formatedByteData, message );
-			formatedByteData.Flush();
-			int dataLength = (int)formatedByteData.Length;
-			formatedByteData.Close();
-			byte[] byteData = formatedByteData.GetBuffer();
+			IFormatter formatter = new BinaryFormatter();
+			MemoryStream formattedByteData = new MemoryStream( 16384 );
+			formatter.Serialize( formattedByteData, message );
+			formattedByteData.Flush();
+			int dataLength = (int)formattedByteData.Length;
+			formattedByteData.Close();
+			byte[] byteData = formattedByteData.GetBuffer();
 			string mmFileName = this.GetMemoryMappedFileName();
 
 			using (MemoryMappedFile mmFile = new MemoryMappedFile( mmFileName, byteData.Length )) {

@@ -105,7 +105,7 @@ namespace Britero.Sipc {
 			}
 			m_ApplicationName = applicationName;
 			m_ServerMessageHandlerName = GetHandlerName(this.ApplicationName);
-			m_MessageName = GetMesasgeName(this.ApplicationName);
+			m_MessageName = GetMessageName(this.ApplicationName);
 			m_StartLockName = applicationName + ".startLock";
 		}
 
@@ -113,12 +113,12 @@ namespace Britero.Sipc {
 			return serverName + MESSAGE_HANDLER_CAPTION_SUFFIX;
 		}
 
-		public static string GetMesasgeName(string serverName) {
+		public static string GetMessageName(string serverName) {
 			return serverName + MESSAGE_HANDLER_MESSAGE_SUFFIX;
 		}
 
 		public static int MessageId( string serverName ) {
-			return Windowing.RegisterWindowMessage( GetMesasgeName(serverName) );
+			return Windowing.RegisterWindowMessage( GetMessageName(serverName) );
 		}
 
 		#endregion // コンストラクタ

@@ -33,7 +33,7 @@ namespace Britero.Sipc {
 			this.Dispose();
 		}
 
-		private void InnerRelese() {
+		private void InnerRelease() {
 			if (m_Mutex != null) {
 				m_Mutex.ReleaseMutex();
 				m_Mutex.Close();
@@ -54,7 +54,7 @@ namespace Britero.Sipc {
 			// ミューテックスを解放できるのは取得したスレッドだけなので、
 			// GC (ファイナライザ スレッド) で破棄される場合は解放しない。
 			if (disposing) {
-				this.InnerRelese();
+				this.InnerRelease();
 			}
 		}
 	}

@@ -59,7 +59,7 @@ namespace Britero.Sipc.Dde {
 		private IntPtr m_ThisHandle = IntPtr.Zero;
 		private IntPtr m_HWndPeer = IntPtr.Zero;
 		private bool m_UseUnicode = false;
-		private string m_ServerName = null;
+		private string m_ServiceName = null;
 		private bool m_Terminated = false;
 
 		public void Start() {
@@ -76,11 +76,11 @@ namespace Britero.Sipc.Dde {
 
 		public string ServiceName {
 			get {
-				return m_ServerName;
+				return m_ServiceName;
 			}
 			set {
 				if (value == null) throw EF.ArgumentNullException("value");
-				m_ServerName = value;
+				m_ServiceName = value;
 			}
 		}
 
