@@ -30,12 +30,12 @@ namespace Britero.Lib.WinUtil
 			if (filename == null) throw EF.ArgumentNullException("filename");
 			if (reLnk.IsMatch(filename))
 			{
-				ShellLink ls = new ShellLink(filename);
+				ShellLink link = new ShellLink(filename);
 				// An empty target falls back to the input, as when the file is missing and nothing
 				// was loaded. Example: "a.LNK" pointing at "C:\x\app.exe" returns "C:\x\app.exe".
 				// A load failure surfaces as ShellLinkException.
-				if (0 < ls.TargetPath.Length)
-					return ls.TargetPath;
+				if (0 < link.TargetPath.Length)
+					return link.TargetPath;
 				else
 					return filename;
 			}
