@@ -107,7 +107,7 @@ namespace XPod.Core
 
 
 
-		#region Propeties
+		#region Properties
 		/// <summary>
 		/// iPod のルートフォルダです。
 		/// </summary>
@@ -1005,7 +1005,7 @@ namespace XPod.Core
 			}
 			string iPodFilename = null;
 			string onlyFilename = Path.GetFileNameWithoutExtension(localFilename);
-			onlyFilename = MakeIPodComaptibleFilename(onlyFilename);
+			onlyFilename = MakeIPodCompatibleFilename(onlyFilename);
 			string extension = Path.GetExtension(localFilename);
 			// Name collisions get a number appended before the extension, starting at 2:
 			// "song.mp3", then "song2.mp3", then "song3.mp3".
@@ -1051,7 +1051,7 @@ namespace XPod.Core
 			return iPodPath;
 		}
 
-		private string MakeIPodComaptibleFilename(string name)
+		private string MakeIPodCompatibleFilename(string name)
 		{
 			StringBuilder builder = new StringBuilder(name.Length);
 			foreach (char c in name)

@@ -14,21 +14,21 @@ namespace XPod.Core.ITunesDb
 		}
 
 		///<summary>基準時刻 (Mac の計算方法を元にした値)</summary>
-		private static readonly DateTime APPLE_EPOC = new DateTime(1904, 1, 1);
+		private static readonly DateTime APPLE_EPOCH = new DateTime(1904, 1, 1);
 
 		///<summary>iPodDatabase の時刻を C# の DateTime 型の値に変換する。</summary>
 		public static DateTime FromAppleDate(int datetime)
 		{
 			// The field is an unsigned count of seconds from 1904-01-01, so a negative int is a
 			// date after January 1972.
-			return APPLE_EPOC + TimeSpan.FromSeconds((uint)datetime);
+			return APPLE_EPOCH + TimeSpan.FromSeconds((uint)datetime);
 		}
 
 		///<summary>DateTime 型の日付を iPodDatabase の時刻に変換する。</summary>
 		public static int ToAppleDate(DateTime datetime)
 		{
 			// Stored as an unsigned count of seconds from 1904, so dates up to 2040 round-trip.
-			return (int)(uint)(datetime - APPLE_EPOC).TotalSeconds;
+			return (int)(uint)(datetime - APPLE_EPOCH).TotalSeconds;
 		}
 
 		///<summary>バイト配列の指定した位置にあるレコードを文字列化する。</summary>
