@@ -97,7 +97,7 @@ namespace XPod.Core
 		/// <summary>
 		/// 曲の実データファイル名から拡張子を除いた文字列を取得します。
 		/// </summary>
-		string IPodFilenameWithoutExtention { get; }
+		string IPodFilenameWithoutExtension { get; }
 		/// <summary>
 		/// iPod に転送される前のファイルが存在しているパスを取得します。
 		/// </summary>

@@ -69,7 +69,7 @@ namespace XPod.Core
 			{
 				// An empty title falls back to the iPod file name without extension.
 				if (m_Title == null  ||  m_Title.Length <= 0)
-					return this.IPodFilenameWithoutExtention;
+					return this.IPodFilenameWithoutExtension;
 				return m_Title;
 			}
 			set
@@ -236,15 +236,15 @@ namespace XPod.Core
 		/// 拡張子を含まない iPod 上のファイル名を取得します.
 		/// In ex: :iPod_Control:Music:F33:BJVQ.mp3 -> "BJVQ"
 		/// </summary>
-		public string IPodFilenameWithoutExtention
+		public string IPodFilenameWithoutExtension
 		{ 
 			[System.Diagnostics.DebuggerStepThrough]
 			get
 			{
-				return m_IPodFilenameWithoutExtention;
+				return m_IPodFilenameWithoutExtension;
 			}
 		}
-		private string m_IPodFilenameWithoutExtention;
+		private string m_IPodFilenameWithoutExtension;
 
 		/// <summary>
 		/// ローカルファイル名を取得します.
@@ -547,7 +547,7 @@ namespace XPod.Core
 			m_IPodFilenameSlash = m_IPodFilenameSlash.Replace(XPodDb.IPOD_PATH_SEPARATOR_CHAR, System.IO.Path.DirectorySeparatorChar);
 			m_IPodFilenameFullPath = System.IO.Path.Combine(this.MasterDatabase.IPodHome, m_IPodFilenameSlash);
 
-			m_IPodFilenameWithoutExtention = System.IO.Path.GetFileNameWithoutExtension(m_IPodFilenameFullPath);
+			m_IPodFilenameWithoutExtension = System.IO.Path.GetFileNameWithoutExtension(m_IPodFilenameFullPath);
 		}
 
 		internal Song(XPodDb db)
@@ -662,7 +662,7 @@ namespace XPod.Core
 					// overrides it.
 					Genre = "";
 					if (0 <= mp3info.Id3Genre  &&  mp3info.Id3Genre <= 255)
-						Genre = MasterDatabase.GemreManager.GetFromCode((byte)mp3info.Id3Genre);
+						Genre = MasterDatabase.GenreManager.GetFromCode((byte)mp3info.Id3Genre);
 					if (mp3info.Id3v2Genre.Length > 0)
 						Genre = mp3info.Id3v2Genre;
 				}

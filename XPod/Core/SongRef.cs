@@ -245,12 +245,12 @@ namespace XPod.Core
 		/// <summary>
 		/// 拡張子を含まない iPod 上のファイル名を取得します.
 		/// </summary>
-		public string IPodFilenameWithoutExtention
+		public string IPodFilenameWithoutExtension
 		{ 
 			[System.Diagnostics.DebuggerStepThrough]
 			get
 			{
-				return Referent.IPodFilenameWithoutExtention;
+				return Referent.IPodFilenameWithoutExtension;
 			}
 		}
 

@@ -89,7 +89,7 @@ namespace XPod.Core
 
 		private Songs				m_Songs;
 		private PlayLists			m_PlayLists;
-		private IId3V1GenreManager	m_GemreManager;
+		private IId3V1GenreManager	m_GenreManager;
 
 
 		private bool				m_Saved;
@@ -224,11 +224,11 @@ namespace XPod.Core
 		/// <summary>
 		/// ジャンルマネージャーです。
 		/// </summary>
-		public IId3V1GenreManager GemreManager
+		public IId3V1GenreManager GenreManager
 		{
 			get
 			{
-				return m_GemreManager;
+				return m_GenreManager;
 			}
 		}
 
@@ -368,7 +368,7 @@ namespace XPod.Core
 				throw new IOException(string.Format("ディレクトリ '{0}' が見つかりません。", iPodRoot));
 
 			m_IPodHome	= Path.GetFullPath(iPodRoot);
-			m_GemreManager = genreManager;
+			m_GenreManager = genreManager;
 			this.NumberOfBackups = numOfBackups;
 
 			m_ITunesDbFilename = Path.Combine(m_IPodHome, ITUNES_DB_PATH);
@@ -389,7 +389,7 @@ namespace XPod.Core
 			m_SongWatcher.EnableRaisingEvents				= this.WatchSongFiles;
 			m_SongWatcher.NotifyFilter						= NotifyFilters.LastWrite;
 			m_SongWatcher.SynchronizingObject				= this.SynchronizingObject;
-			m_SongWatcher.Changed							+= new FileSystemEventHandler(SongFIle_Changed);
+			m_SongWatcher.Changed							+= new FileSystemEventHandler(SongFile_Changed);
 		}
 		
 
@@ -566,24 +566,24 @@ namespace XPod.Core
 				Hashtable indices = new Hashtable();
 
 				// アイテムリスト
-				RecordMHLT mlsth = null;
+				RecordMHLT mhlt = null;
 				// The database must hold at least two children: child 0 carries the song list
 				// (MHLT) and child 1 the playlist list (MHLP). Any other shape is rejected as a
 				// structure error.
 				if (mhbd.Children.Count >= 2 && mhbd[0].Children.Count >= 1)
-					mlsth = mhbd[0][0] as RecordMHLT;
-				if (mlsth == null)
+					mhlt = mhbd[0][0] as RecordMHLT;
+				if (mhlt == null)
 				{
 					Exception debugException = new XPodITunesDbStructureException("曲リストを取得できません。");
 					throw debugException;
 				}
 				ev.Status2 = "曲情報を読み込み中...";
-				ev.Total = mlsth.Count;
+				ev.Total = mhlt.Count;
 				ev.Position = 0;
 				OnProgress(ev);
 
 				int songCount = 0;
-				foreach (XPod.Core.ITunesDb.Record mhit_ in mlsth)
+				foreach (XPod.Core.ITunesDb.Record mhit_ in mhlt)
 				{
 					songCount++;
 					ev.Position = songCount;
@@ -641,16 +641,16 @@ namespace XPod.Core
 				}
 
 				// プレイリストリスト
-				RecordMHLP mlyth = null;
+				RecordMHLP mhlp = null;
 				if (mhbd.Children.Count >= 2 && mhbd[1].Children.Count >= 1)
-					mlyth = mhbd[1][0] as RecordMHLP;
-				if (mlyth == null)
+					mhlp = mhbd[1][0] as RecordMHLP;
+				if (mhlp == null)
 				{
 					Exception debugException = new XPodITunesDbStructureException("プレイリストを取得できません。");
 					throw debugException;
 				}
 				ev.Status2 = "プレイリスト情報を読み込み中...";
-				ev.Total = mlyth.Count;
+				ev.Total = mhlp.Count;
 				ev.Position = 0;
 				OnProgress(ev);
 
@@ -658,13 +658,13 @@ namespace XPod.Core
 				// Starts at 1 so the first playlist, which Write fills with every song, is not
 				// loaded as a user playlist. ev.Total counts it, so Position stops one short of
 				// Total.
-				for (int i=1 ; i<mlyth.Count ; i++)
+				for (int i=1 ; i<mhlp.Count ; i++)
 				{
 					listCount++;
 					ev.Position = listCount;
 					OnProgress(ev);
 
-					RecordMHYP mhyp = mlyth[i] as RecordMHYP;
+					RecordMHYP mhyp = mhlp[i] as RecordMHYP;
 					if (mhyp == null)
 					{
 						Exception debugException = new XPodITunesDbStructureException("プレイリストを取得できません。");
@@ -885,7 +885,7 @@ namespace XPod.Core
 			if (m_SongWatcher != null)
 			{
 				this.m_SongWatcher.EnableRaisingEvents = false;
-				this.m_SongWatcher.Changed -= new FileSystemEventHandler(SongFIle_Changed);
+				this.m_SongWatcher.Changed -= new FileSystemEventHandler(SongFile_Changed);
 				this.m_SongWatcher.Dispose();
 				this.m_SongWatcher = null;
 			}
@@ -1066,7 +1066,7 @@ namespace XPod.Core
 			return builder.ToString();
 		}
 
-		private void SongFIle_Changed(object sender, FileSystemEventArgs e)
+		private void SongFile_Changed(object sender, FileSystemEventArgs e)
 		{
 			string file = e.FullPath;
 			Song song = this.Songs.GetSongFromFullPathFilename(file);
