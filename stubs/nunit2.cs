@@ -1,5 +1,5 @@
 // Stand-in for the two NUnit 2 members that the first commit's own test
-// (006_BriteroSipc/src/Dde/DdeCommandParser_test.cs) uses, written over NUnit 3 so that the file
+// (Britero/Sipc/Dde/DdeCommandParser_test.cs) uses, written over NUnit 3 so that the file
 // runs unchanged: Assertion.AssertEquals and [ExpectedException]. NUnit 2 is not served here.
 using System;
 using NUnit.Framework.Interfaces;
