@@ -26,16 +26,16 @@ namespace XPod.GUI.Ini
 		/// <param name="section">[ ] に囲まれたセクション名</param>
 		/// <param name="key">キー名</param>
 		/// <param name="defaultValue">値がない場合はこの値を返す</param>
-		/// <param name="retutnValue">値</param>
-		/// <param name="size">retutnValue のサイズ</param>
+		/// <param name="returnValue">値</param>
+		/// <param name="size">returnValue のサイズ</param>
 		/// <param name="filepath">iniファイル名</param>
-		/// <returns>retutnValue のサイズ</returns>
+		/// <returns>returnValue のサイズ</returns>
 		[DllImport("kernel32", CharSet=CharSet.Auto, SetLastError=true)]
 		private static extern int GetPrivateProfileString(
 			string section,
 			string key,
 			string defaultValue,
-			[MarshalAs(UnmanagedType.LPTStr)] StringBuilder retutnValue,
+			[MarshalAs(UnmanagedType.LPTStr)] StringBuilder returnValue,
 			int size,
 			string filepath);
 		
@@ -64,7 +64,7 @@ namespace XPod.GUI.Ini
 		/// <param name="key">キー名</param>
 		/// <param name="defaultValue">値がない場合はこの値を返す</param>
 		/// <returns>値</returns>
-		public static string GetPrivateFprofiileString(
+		public static string GetString(
 			string filepath,
 			string section,
 			string key,
@@ -107,7 +107,7 @@ namespace XPod.GUI.Ini
 		/// <param name="section">[ ] に囲まれたセクション名</param>
 		/// <param name="key">キー名</param>
 		/// <param name="value">値</param>
-		public static void WritePrivateFprofiileString(
+		public static void WriteString(
 			string filepath,
 			string section,
 			string key,

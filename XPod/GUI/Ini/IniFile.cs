@@ -404,7 +404,7 @@ namespace XPod.GUI.Ini
 					throw Britero.Lib.EF.ArgumentNullException( "defaultValue" );
 				}
 
-				return IniAPI.GetPrivateFprofiileString( this.IniFile.FilePath, Section.Name, Name, defaultValue );
+				return IniAPI.GetString( this.IniFile.FilePath, Section.Name, Name, defaultValue );
 			}
 			
 			public int GetInt32()
@@ -507,7 +507,7 @@ namespace XPod.GUI.Ini
 					throw Britero.Lib.EF.ArgumentNullException( "value" );
 				}
 
-				IniAPI.WritePrivateFprofiileString( this.IniFile.FilePath, Section.Name, Name, value );
+				IniAPI.WriteString( this.IniFile.FilePath, Section.Name, Name, value );
 			}
 			
 			public void Write( int value )
