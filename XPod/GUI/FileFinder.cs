@@ -101,9 +101,9 @@ namespace XPod.GUI
 					}
 					// A return inside a nested call only ends that level, so Canceled is checked
 					// after each subfolder to stop the whole walk.
-					foreach (DirectoryInfo ndi in di.GetDirectories())
+					foreach (DirectoryInfo subDirectory in di.GetDirectories())
 					{
-						FindFiles(ndi.FullName, ref ar);
+						FindFiles(subDirectory.FullName, ref ar);
 						if (Canceled)
 							return;
 					}
@@ -176,9 +176,9 @@ namespace XPod.GUI
 
 			protected override void FindFiles(string startPath, ref ArrayList ar)
 			{
-				Ini.IniFile inif = new Ini.IniFile(Filename);
+				Ini.IniFile iniFile = new Ini.IniFile(Filename);
 
-				Ini.IIniSection playlist = inif["playlist"];
+				Ini.IIniSection playlist = iniFile["playlist"];
 				int version = playlist["version"].GetInt32(0);
 				int num = playlist["NumberOfEntries"].GetInt32(0);
 

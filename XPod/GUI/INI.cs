@@ -69,8 +69,8 @@ namespace XPod.GUI {
 			// skipped by the CanWrite check.
 			foreach (object o in new object [] {this, PlayerFactory}) {
 				Type t = o.GetType ();
-				System.Reflection.PropertyInfo [] pis = t.GetProperties (BindingFlags.Instance | BindingFlags.Public);
-				foreach (System.Reflection.PropertyInfo pi in pis) {
+				System.Reflection.PropertyInfo [] properties = t.GetProperties (BindingFlags.Instance | BindingFlags.Public);
+				foreach (System.Reflection.PropertyInfo pi in properties) {
 					if (pi.CanRead && pi.CanWrite) {
 						// For ImportWindowSeeThrough and its percent, the getter fills the cache
 						// and the setter writes that same value back. For WatchSongFiles, the
@@ -220,7 +220,7 @@ namespace XPod.GUI {
 		}
 		#endregion
 
-		#region IPxport プロパティ
+		#region Export プロパティ
 		public string ExportPath {
 			get {
 				return Export ["exportPath"].GetString ("");

@@ -157,13 +157,13 @@ namespace XPod.GUI
 
 		#endregion
 
-		#region DdeCommandProcesser
+		#region DdeCommandProcessor
 
 		/// <summary>
 		/// A new instance is created for each DDE execute, so the collected commands belong to one
 		/// request only.
 		/// </summary>
-		private class DdeCommandProcesser
+		private class DdeCommandProcessor
 		{
 			private MainForm m_Target;
 			/// <summary>
@@ -173,7 +173,7 @@ namespace XPod.GUI
 
 			private ArrayList commandList = new ArrayList();
 
-			public DdeCommandProcesser(MainForm f)
+			public DdeCommandProcessor(MainForm f)
 			{
 				if (f == null)
 				{
@@ -210,13 +210,13 @@ namespace XPod.GUI
 
 		#endregion
 
-		#region CommandDictionay
+		#region CommandDictionary
 
 		/// <summary>
 		/// Keys are menu items and toolbar buttons. The indexer returns null for a key with no
 		/// command (for example a separator), and callers treat null as disabled.
 		/// </summary>
-		private class CommandDictionay : System.Collections.DictionaryBase
+		private class CommandDictionary : System.Collections.DictionaryBase
 		{
 			public void Add(object key, IMenuCommand value)
 			{
@@ -279,11 +279,11 @@ namespace XPod.GUI
 				get { return true; }
 			}
 			
-			private bool m_Chekced = false;
+			private bool m_Checked = false;
 			public virtual bool Checked
 			{
-				get { return m_Chekced; }
-				set { m_Chekced = value; }
+				get { return m_Checked; }
+				set { m_Checked = value; }
 			}
 
 			public CommandBase(MainForm target)
@@ -1191,7 +1191,7 @@ namespace XPod.GUI
 		private System.Timers.Timer m_SongChangeTimer = null;
 		private CommandHandler m_CommandHandler = null;
 		private ImportForm m_ImportForm = null;
-		private CommandDictionay m_CommandDictionay = new CommandDictionay();
+		private CommandDictionary m_CommandDictionary = new CommandDictionary();
 
 		public MainForm()
 		{
@@ -2241,45 +2241,44 @@ namespace XPod.GUI
 		private void SetMenuCommands()
 		{
 			// File
-			m_CommandDictionay[menuItemFileOpen] = m_CommandDictionay[toolBarButtonOpen] = new CommandIPodOpen( this );
+			m_CommandDictionary[menuItemFileOpen] = m_CommandDictionary[toolBarButtonOpen] = new CommandIPodOpen( this );
 			// The same command instance is shared by a menu item and its toolbar or context-menu
 			// twins, so they always report the same Enabled and Checked state.
-			m_CommandDictionay[menuItemFileSave] = m_CommandDictionay[toolBarButtonSave] = new CommandIPodSave( this );
-			m_CommandDictionay[menuItemFileClose] = new CommandIPodClose( this );
-			m_CommandDictionay[menuItemExit] = new CommandIPodExit( this );
+			m_CommandDictionary[menuItemFileSave] = m_CommandDictionary[toolBarButtonSave] = new CommandIPodSave( this );
+			m_CommandDictionary[menuItemFileClose] = new CommandIPodClose( this );
+			m_CommandDictionary[menuItemExit] = new CommandIPodExit( this );
 
 			// PlayList
-			m_CommandDictionay[menuItemPlayListDelete] = m_CommandDictionay[menuItemPlayListDeleteC] = new CommandPlayListDelete( this );
-			m_CommandDictionay[menuItemPlayListNew] = m_CommandDictionay[menuItemPlayListNewC] = new CommandPlayListNew( this );
-			m_CommandDictionay[menuItemPlayListNew] = m_CommandDictionay[menuItemPlayListNewC] = new CommandPlayListNew( this );
-			m_CommandDictionay[menuItemPlayListRename] = m_CommandDictionay[menuItemPlayListRenameC] = new CommandPlayListRename( this );
-			m_CommandDictionay[menuItemPlayListPaste] = m_CommandDictionay[menuItemPlayListPasteC] = m_CommandDictionay[menuItemSongPasteC] = new CommandPlayListPaste( this );
-			m_CommandDictionay[menuItemPlayListImport] = m_CommandDictionay[menuItemPlayListImportC] = m_CommandDictionay[toolBarButtonImport] = new CommandPlayListImport( this );
+			m_CommandDictionary[menuItemPlayListDelete] = m_CommandDictionary[menuItemPlayListDeleteC] = new CommandPlayListDelete( this );
+			m_CommandDictionary[menuItemPlayListNew] = m_CommandDictionary[menuItemPlayListNewC] = new CommandPlayListNew( this );
+			m_CommandDictionary[menuItemPlayListRename] = m_CommandDictionary[menuItemPlayListRenameC] = new CommandPlayListRename( this );
+			m_CommandDictionary[menuItemPlayListPaste] = m_CommandDictionary[menuItemPlayListPasteC] = m_CommandDictionary[menuItemSongPasteC] = new CommandPlayListPaste( this );
+			m_CommandDictionary[menuItemPlayListImport] = m_CommandDictionary[menuItemPlayListImportC] = m_CommandDictionary[toolBarButtonImport] = new CommandPlayListImport( this );
 
 			// Song
-			m_CommandDictionay[menuItemSongDelete] = m_CommandDictionay[menuItemSongDeleteC] = new CommandSongDelete( this );
-			m_CommandDictionay[menuItemSongUnlink] = m_CommandDictionay[menuItemSongUnlinkC] = new CommandSongUnlink( this );
-			m_CommandDictionay[menuItemSongCopy] = m_CommandDictionay[menuItemSongCopyC] = new CommandSongCopy( this );
-			m_CommandDictionay[menuItemSongCopyAsText] = m_CommandDictionay[menuItemSongCopyAsTextC] = new CommandSongCopyAsText( this );
-			m_CommandDictionay[menuItemSongSelectAll] = new CommandSongSelectAll( this );
-			m_CommandDictionay[menuItemSongScanTagsSelected] = m_CommandDictionay[menuItemSongScanTagsSelectedC] = new CommandSongScan( this );
-			m_CommandDictionay[menuItemSongScanTags] = new CommandSongScanAll( this );
-			m_CommandDictionay[menuItemSongReorderMode] = m_CommandDictionay[toolBarButtonSongReorderMode] = new CommandSongReorderMode(this);
-			m_CommandDictionay[menuItemSongDesort] = new CommandSongDesort(this);
+			m_CommandDictionary[menuItemSongDelete] = m_CommandDictionary[menuItemSongDeleteC] = new CommandSongDelete( this );
+			m_CommandDictionary[menuItemSongUnlink] = m_CommandDictionary[menuItemSongUnlinkC] = new CommandSongUnlink( this );
+			m_CommandDictionary[menuItemSongCopy] = m_CommandDictionary[menuItemSongCopyC] = new CommandSongCopy( this );
+			m_CommandDictionary[menuItemSongCopyAsText] = m_CommandDictionary[menuItemSongCopyAsTextC] = new CommandSongCopyAsText( this );
+			m_CommandDictionary[menuItemSongSelectAll] = new CommandSongSelectAll( this );
+			m_CommandDictionary[menuItemSongScanTagsSelected] = m_CommandDictionary[menuItemSongScanTagsSelectedC] = new CommandSongScan( this );
+			m_CommandDictionary[menuItemSongScanTags] = new CommandSongScanAll( this );
+			m_CommandDictionary[menuItemSongReorderMode] = m_CommandDictionary[toolBarButtonSongReorderMode] = new CommandSongReorderMode(this);
+			m_CommandDictionary[menuItemSongDesort] = new CommandSongDesort(this);
 
 			// Tool
-			m_CommandDictionay[menuItemToolOpenTrashCan] = new CommandToolOpenTrashCan(this);
-            m_CommandDictionay[menuItemToolOption] = new CommandToolOption( this );
-            m_CommandDictionay[menuItemToolPlay] = m_CommandDictionay[toolBarButtonPlay] = m_CommandDictionay[menuItemSongPlayC] = new CommandToolPlay(this);
-            m_CommandDictionay[menuItemToolStop] = m_CommandDictionay[toolBarButtonStop] = new CommandToolStop(this);
-            m_CommandDictionay[menuItemToolPause] = m_CommandDictionay[toolBarButtonPause] = new CommandToolPause(this);
-            m_CommandDictionay[menuItemToolNext] = m_CommandDictionay[toolBarButtonNext] = new CommandToolNext(this);
-            m_CommandDictionay[menuItemToolPrev] = m_CommandDictionay[toolBarButtonPrev] = new CommandToolPrev(this);
-            m_CommandDictionay[menuItemToolEnqueue] = m_CommandDictionay[toolBarButtonEnqueue] = m_CommandDictionay[menuItemSongEnqueueC] = new CommandToolEnqueue(this);
-            m_CommandDictionay[menuItemToolEditTag] = m_CommandDictionay[menuItemSongEditTagC] = new CommandToolEditTagFileExternal(this);
+			m_CommandDictionary[menuItemToolOpenTrashCan] = new CommandToolOpenTrashCan(this);
+            m_CommandDictionary[menuItemToolOption] = new CommandToolOption( this );
+            m_CommandDictionary[menuItemToolPlay] = m_CommandDictionary[toolBarButtonPlay] = m_CommandDictionary[menuItemSongPlayC] = new CommandToolPlay(this);
+            m_CommandDictionary[menuItemToolStop] = m_CommandDictionary[toolBarButtonStop] = new CommandToolStop(this);
+            m_CommandDictionary[menuItemToolPause] = m_CommandDictionary[toolBarButtonPause] = new CommandToolPause(this);
+            m_CommandDictionary[menuItemToolNext] = m_CommandDictionary[toolBarButtonNext] = new CommandToolNext(this);
+            m_CommandDictionary[menuItemToolPrev] = m_CommandDictionary[toolBarButtonPrev] = new CommandToolPrev(this);
+            m_CommandDictionary[menuItemToolEnqueue] = m_CommandDictionary[toolBarButtonEnqueue] = m_CommandDictionary[menuItemSongEnqueueC] = new CommandToolEnqueue(this);
+            m_CommandDictionary[menuItemToolEditTag] = m_CommandDictionary[menuItemSongEditTagC] = new CommandToolEditTagFileExternal(this);
 
 			// Help
-			m_CommandDictionay[menuItemHelpAbout] = new CommandHelpAbout( this );
+			m_CommandDictionary[menuItemHelpAbout] = new CommandHelpAbout( this );
 		}
 
 
@@ -2301,7 +2300,7 @@ namespace XPod.GUI
 			UpdateToolbarState();
 			foreach (ToolBarButton button in this.ToolBar.Buttons)
 			{
-				IMenuCommand cmd = m_CommandDictionay[button];
+				IMenuCommand cmd = m_CommandDictionary[button];
 				button.Enabled = cmd != null && cmd.Enabled;
 			}
 		}
@@ -3219,7 +3218,7 @@ namespace XPod.GUI
 		{
 			foreach (MenuItem d in ((Menu)sender).MenuItems)
 			{
-				IMenuCommand cmd = m_CommandDictionay[d];
+				IMenuCommand cmd = m_CommandDictionary[d];
 				d.Enabled = cmd != null && cmd.Enabled;
 				d.Checked = cmd != null && cmd.Checked;
 			}
@@ -3229,7 +3228,7 @@ namespace XPod.GUI
 		{
 			foreach (ToolBarButton d in this.ToolBar.Buttons)
 			{
-				IMenuCommand cmd = m_CommandDictionay[d];
+				IMenuCommand cmd = m_CommandDictionary[d];
 				d.Enabled = cmd != null && cmd.Enabled;
 				d.Pushed = cmd != null && cmd.Checked;
 			}
@@ -3252,7 +3251,7 @@ namespace XPod.GUI
 		/// </summary>
 		private bool DoMenuCommand(object menuItem)
 		{
-			IMenuCommand cmd = m_CommandDictionay[menuItem];
+			IMenuCommand cmd = m_CommandDictionary[menuItem];
 			if (cmd == null || !cmd.Enabled)
 			{
 				return false;
@@ -3301,8 +3300,8 @@ namespace XPod.GUI
 			{
 				try
 				{
-					DdeCommandProcesser processer = new DdeCommandProcesser(this);
-					DdeCommandParser.Parse( e.Command, new DdeCommandParser.Action( processer.DdeAction ) );
+					DdeCommandProcessor processor = new DdeCommandProcessor(this);
+					DdeCommandParser.Parse( e.Command, new DdeCommandParser.Action( processor.DdeAction ) );
 
 					// ステータスを更新する。
 					e.Result = DdeExecuteEventArgs.Results.Ack;
@@ -3310,7 +3309,7 @@ namespace XPod.GUI
 					this.Focus();
 
 					// コマンドを実行する。
-					foreach (ArgCommand command in processer.GetCommands())
+					foreach (ArgCommand command in processor.GetCommands())
 					{
 						m_CommandHandler.Enqueue( command );
 					}

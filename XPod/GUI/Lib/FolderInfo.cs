@@ -28,9 +28,9 @@ namespace XPod.GUI.Lib
 
 		static FolderInfo()
 		{
-			DataObject dob = new DataObject();
-			dob.SetData(DataFormats.FileDrop, new string[0]);
-			DummyFileDropDataObjectEx = new DataObjectEx(dob);
+			DataObject dataObject = new DataObject();
+			dataObject.SetData(DataFormats.FileDrop, new string[0]);
+			DummyFileDropDataObjectEx = new DataObjectEx(dataObject);
 		}
 
 		/// <summary>
@@ -206,12 +206,12 @@ namespace XPod.GUI.Lib
 				if(exes.Count > 0)
 				{
 					System.Text.StringBuilder sb = new StringBuilder();
-					string delimita = "";
+					string delimiter = "";
 					foreach(Exception ex in exes)
 					{
-						sb.Append(delimita);
+						sb.Append(delimiter);
 						sb.Append(Common.GetErrorMessage(ex));
-						delimita = "\n";
+						delimiter = "\n";
 					}
 					throw new AppInvalidOperationException(sb.ToString());
 				}
@@ -328,12 +328,12 @@ namespace XPod.GUI.Lib
 				if(exes.Count > 0)
 				{
 					System.Text.StringBuilder sb = new StringBuilder();
-					string delimita = "";
+					string delimiter = "";
 					foreach(Exception ex in exes)
 					{
-						sb.Append(delimita);
+						sb.Append(delimiter);
 						sb.Append(Common.GetErrorMessage(ex));
-						delimita = "\n";
+						delimiter = "\n";
 					}
 					throw new AppInvalidOperationException(sb.ToString());
 				}
@@ -351,7 +351,7 @@ namespace XPod.GUI.Lib
 
 		//-----------------------------------------------------------
 
-		public virtual bool HasSubFoler { get { return false; } }
+		public virtual bool HasSubFolder { get { return false; } }
 
 		public virtual FolderInfo[] GetSubFolders()
 		{
@@ -457,7 +457,7 @@ namespace XPod.GUI.Lib
 				get { return 2; }
 			}
 
-			public override bool HasSubFoler { get { return true; } }
+			public override bool HasSubFolder { get { return true; } }
 
 			public override FolderInfo[] GetSubFolders()
 			{
@@ -523,7 +523,7 @@ namespace XPod.GUI.Lib
 				return null;
 			}
 
-			public override bool HasSubFoler { get { return true; } }
+			public override bool HasSubFolder { get { return true; } }
 
 			/// <summary>
 			/// A new PlayListFolder wrapper is built for each playlist on every call, in the
@@ -895,7 +895,7 @@ namespace XPod.GUI.Lib
 
 			public override string Name { get { return "ブラウズ"; } }
 
-			public override bool HasSubFoler { get { return true; } }
+			public override bool HasSubFolder { get { return true; } }
 
 			public override FolderInfo[] GetSubFolders()
 			{
@@ -955,7 +955,7 @@ namespace XPod.GUI.Lib
 
 			//- - - - - - - - - - - - - - - - - - - - 
 
-			protected SongInfo[] GetFilderedSongs()
+			protected SongInfo[] GetFilteredSongs()
 			{
 				// With no filter set, every song in the database is returned.
 				if(FilterGenre == null
@@ -994,14 +994,14 @@ namespace XPod.GUI.Lib
 
 			//- - - - - - - - - - - - - - - - - - - - 
 
-			protected delegate string PorpertyPicker(ISong song);
+			protected delegate string PropertyPicker(ISong song);
 
 			/// <summary>
 			/// Collects the distinct values picked from the filtered songs and returns them sorted.
 			/// When case is ignored, the first spelling seen is kept. The picker must not return
 			/// null, because the Hashtable rejects a null key.
 			/// </summary>
-			protected string[] GetProperties(PorpertyPicker pp)
+			protected string[] GetProperties(PropertyPicker pp)
 			{
 				bool ignoreCase = INI.Instance.BrowserIgnoreCase;
 
@@ -1016,7 +1016,7 @@ namespace XPod.GUI.Lib
 				}
 
 
-				foreach(SongInfo song in GetFilderedSongs())
+				foreach(SongInfo song in GetFilteredSongs())
 				{
 					string val = pp(song.Song);
 					table[val] = val;
@@ -1059,13 +1059,13 @@ namespace XPod.GUI.Lib
 			{
 			}
 
-			public override bool HasSubFoler { get { return true; } }
+			public override bool HasSubFolder { get { return true; } }
 
 			public override FolderInfo[] GetSubFolders()
 			{
 				// Index 0 is the "全て" entry with a null genre filter. The genres follow it,
 				// shifted by one.
-				string[] genres = GetProperties(new PorpertyPicker(GenrePicker));
+				string[] genres = GetProperties(new PropertyPicker(GenrePicker));
 				FolderInfo[] result = new FolderInfo[genres.Length + 1];
 
 				result[0] = new Artists(this.FolderFactory, this.XPodDb, "全て", null);
@@ -1087,11 +1087,11 @@ namespace XPod.GUI.Lib
 			{
 			}
 
-			public override bool HasSubFoler { get { return true; } }
+			public override bool HasSubFolder { get { return true; } }
 
 			public override FolderInfo[] GetSubFolders()
 			{
-				string[] artists = GetProperties(new PorpertyPicker(ArtistPicker));
+				string[] artists = GetProperties(new PropertyPicker(ArtistPicker));
 				FolderInfo[] result = new FolderInfo[artists.Length + 1];
 
 				// Passes this folder's genre filter down, so each album list is narrowed by both
@@ -1115,11 +1115,11 @@ namespace XPod.GUI.Lib
 			{
 			}
 
-			public override bool HasSubFoler { get { return true; } }
+			public override bool HasSubFolder { get { return true; } }
 
 			public override FolderInfo[] GetSubFolders()
 			{
-				string[] albums = GetProperties(new PorpertyPicker(AlbumPicker));
+				string[] albums = GetProperties(new PropertyPicker(AlbumPicker));
 				FolderInfo[] result = new FolderInfo[albums.Length + 1];
 
 				// A null album filter makes "全て" list every song that matches the genre and artist
@@ -1142,11 +1142,11 @@ namespace XPod.GUI.Lib
 			{
 			}
 
-			public override bool HasSubFoler { get { return false; } }
+			public override bool HasSubFolder { get { return false; } }
 
 			public override SongInfo[] GetSongs()
 			{
-				return GetFilderedSongs();
+				return GetFilteredSongs();
 			}
 		}
 	}

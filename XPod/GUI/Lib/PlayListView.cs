@@ -127,7 +127,7 @@ namespace XPod.GUI.Lib
 
 			// A dummy child makes the expand button show; BeforeExpand swaps it for the real
 			// subfolders.
-			if (fi.HasSubFoler){
+			if (fi.HasSubFolder){
 				a.Nodes.Add(MakeNode(fi.FolderFactory.Dummy));
 			}
 
@@ -282,11 +282,11 @@ namespace XPod.GUI.Lib
 				if (name == null){ return; }
 				name = name.Trim();
 
-				FolderInfo addedfi;
+				FolderInfo addedFolder;
 				// The returned index is where the new playlist sits among its siblings, so the
 				// node goes in at the same place.
-				int index = fi.Add(name, out addedfi);
-				System.Windows.Forms.TreeNode newNode = MakeNode(addedfi);
+				int index = fi.Add(name, out addedFolder);
+				System.Windows.Forms.TreeNode newNode = MakeNode(addedFolder);
 
 				node.Nodes.Insert(index, newNode);
 				newNode.EnsureVisible();
@@ -458,7 +458,7 @@ namespace XPod.GUI.Lib
 			// The children are rebuilt from the database on every expand, replacing the dummy or
 			// stale nodes.
 			e.Node.Nodes.Clear();
-			if (fi.HasSubFoler) {
+			if (fi.HasSubFolder) {
 				foreach(FolderInfo childFi in fi.GetSubFolders()){
 					e.Node.Nodes.Add(MakeNode(childFi));
 				}

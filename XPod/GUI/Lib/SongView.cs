@@ -710,7 +710,7 @@ namespace XPod.GUI.Lib
 			if( this.FolderInfo == null ) {
 				return;
 			}
-			System.Windows.Forms.Cursor oldcur = System.Windows.Forms.Cursor.Current;
+			System.Windows.Forms.Cursor oldCursor = System.Windows.Forms.Cursor.Current;
 			System.Windows.Forms.Cursor.Current = Cursors.WaitCursor;
 			OnStatusMessage("曲一覧を更新中...");
 
@@ -721,7 +721,7 @@ namespace XPod.GUI.Lib
 			} finally {
 				// EndUpdate runs here without a matching BeginUpdate.
 				this.EndUpdate();
-				System.Windows.Forms.Cursor.Current = oldcur;
+				System.Windows.Forms.Cursor.Current = oldCursor;
 				OnStatusMessage("");
 			}
 		}
@@ -797,7 +797,7 @@ namespace XPod.GUI.Lib
 
 		#region List Update stuffs
 		public void UpdateSongs() {
-			System.Windows.Forms.Cursor oldcur = System.Windows.Forms.Cursor.Current;
+			System.Windows.Forms.Cursor oldCursor = System.Windows.Forms.Cursor.Current;
 			System.Windows.Forms.Cursor.Current = Cursors.WaitCursor;
 			OnStatusMessage("曲一覧を更新中...");
 
@@ -830,7 +830,7 @@ namespace XPod.GUI.Lib
 			} finally {
 				this.Cursor = Cursors.Default;
 				this.EndUpdate();
-				System.Windows.Forms.Cursor.Current = oldcur;
+				System.Windows.Forms.Cursor.Current = oldCursor;
 				OnStatusMessage("");
 			}
 		}
@@ -839,7 +839,7 @@ namespace XPod.GUI.Lib
 			if( this.FolderInfo == null ) {
 				return;
 			}
-			System.Windows.Forms.Cursor oldcur = System.Windows.Forms.Cursor.Current;
+			System.Windows.Forms.Cursor oldCursor = System.Windows.Forms.Cursor.Current;
 			System.Windows.Forms.Cursor.Current = Cursors.WaitCursor;
 			OnStatusMessage("全ての曲を選択...");
 
@@ -849,24 +849,24 @@ namespace XPod.GUI.Lib
 				}
 			} finally {
 				this.EndUpdate();
-				System.Windows.Forms.Cursor.Current = oldcur;
+				System.Windows.Forms.Cursor.Current = oldCursor;
 				OnStatusMessage("");
 			}
 		}
 		#endregion
 
-		#region Delte operations
+		#region Delete operations
 		private SongInfo[] PrepareDelete( ) {
 
 			OnStatusMessage("削除の準備をしています...");
-			System.Windows.Forms.Cursor oldcur = System.Windows.Forms.Cursor.Current;
+			System.Windows.Forms.Cursor oldCursor = System.Windows.Forms.Cursor.Current;
 			System.Windows.Forms.Cursor.Current = Cursors.WaitCursor;
 			SongInfo[] sis = null;
 			try {
 				sis = this.GetSelectedSongInfos();
 			} finally {
 				OnStatusMessage("");
-				System.Windows.Forms.Cursor.Current = oldcur;
+				System.Windows.Forms.Cursor.Current = oldCursor;
 				OnStatusMessage("");
 			}
 			return sis;
@@ -965,7 +965,7 @@ namespace XPod.GUI.Lib
 
 		private DataObjectEx MakeDataObject( bool includeFileDrop ) {
 			OnStatusMessage("コピーデータ作成中...");
-			System.Windows.Forms.Cursor oldcur = System.Windows.Forms.Cursor.Current;
+			System.Windows.Forms.Cursor oldCursor = System.Windows.Forms.Cursor.Current;
 			System.Windows.Forms.Cursor.Current = Cursors.WaitCursor;
 			try {
 				ListView.SelectedListViewItemCollection items = this.SelectedItems;
@@ -987,13 +987,13 @@ namespace XPod.GUI.Lib
 				dao.SetSongData( new SongDataItem( this.FolderInfo, sis ) );
 				return dao;
 			} finally {
-				System.Windows.Forms.Cursor.Current = oldcur;
+				System.Windows.Forms.Cursor.Current = oldCursor;
 				OnStatusMessage("");
 			}
 		}
 		private string GetSongInfoAsText( ) {
 			OnStatusMessage("コピーデータ作成中...");
-			System.Windows.Forms.Cursor oldcur = System.Windows.Forms.Cursor.Current;
+			System.Windows.Forms.Cursor oldCursor = System.Windows.Forms.Cursor.Current;
 			System.Windows.Forms.Cursor.Current = Cursors.WaitCursor;
 			try {
 				ListView.SelectedListViewItemCollection items = this.SelectedItems;
@@ -1019,7 +1019,7 @@ namespace XPod.GUI.Lib
 				string dao = sb.ToString();
 				return dao;
 			} finally {
-				System.Windows.Forms.Cursor.Current = oldcur;
+				System.Windows.Forms.Cursor.Current = oldCursor;
 				OnStatusMessage("");
 			}
 		}
@@ -1030,13 +1030,13 @@ namespace XPod.GUI.Lib
 		private void SongView_ItemDrag(object sender, System.Windows.Forms.ItemDragEventArgs e) {
 			if( this.SongReorderMode ) {
 				DataObjectEx dao = MakeDataObject(false);
-				System.Windows.Forms.ListViewItem[] sels 
+				System.Windows.Forms.ListViewItem[] selectedItems 
 					= new System.Windows.Forms.ListViewItem[ this.SelectedItems.Count ];
 				int j = 0;
 				foreach( System.Windows.Forms.ListViewItem item in this.SelectedItems ) {
-					sels[j++] = item;
+					selectedItems[j++] = item;
 				}
-				dao.SetAnyObject( sels );
+				dao.SetAnyObject( selectedItems );
 				// A reorder drag offers only Move and carries the items themselves; a normal drag
 				// offers Copy with file names.
 				this.DoDragDrop( dao.GetDataObject(), DragDropEffects.Move );
@@ -1080,9 +1080,9 @@ namespace XPod.GUI.Lib
 			}
 			System.Drawing.Point p 
 				= this.PointToClient( new System.Drawing.Point( e.X, e.Y ) );
-			ListViewItem itemto = this.GetItemAt( p.X, p.Y );
+			ListViewItem targetItem = this.GetItemAt( p.X, p.Y );
 // Using EnsureVisible mothod on ListViewItem(1) is slow, so I add following code.
-			if( itemto == null ) {
+			if( targetItem == null ) {
 				return this.Items.Count;
 			}
 			// diffH is the distance from the cursor to the bottom edge. In the lower half the next
@@ -1102,12 +1102,12 @@ namespace XPod.GUI.Lib
 					this.Items[index-1].EnsureVisible();
 			}
 // Using EnsureVisible method was slow, so I add the code above.
-			if( itemto.Selected ) {
+			if( targetItem.Selected ) {
 				return -1;
 			}
-			itemto.EnsureVisible();
-			itemto.Focused = true;
-			return itemto.Index;
+			targetItem.EnsureVisible();
+			targetItem.Focused = true;
+			return targetItem.Index;
 		}
 
 		// ドロップ可能かどうかの設定
@@ -1252,7 +1252,7 @@ namespace XPod.GUI.Lib
 		}
 		#endregion
 
-		#region Sort stufss
+		#region Sort stuffs
 
 		private void SongView_QueryContinueDrag(object sender, System.Windows.Forms.QueryContinueDragEventArgs e) {
 			// nop
