@@ -238,8 +238,8 @@ namespace XPod.GUI
 		private static SipcServer m_Server = null;
 		private static SipcClient m_Client = null;
 
-		private static SipcServer m_Server2 = null;
-		private static SipcClient m_Client2 = null;
+		private static SipcServer m_ShadowServer = null;
+		private static SipcClient m_ShadowClient = null;
 
 		private XPodSipc()
 		{
@@ -261,7 +261,7 @@ namespace XPod.GUI
 			{
 				// The shadow server is started first so this process hears exit notices even when
 				// it cannot own the main channel.
-				StartServer2();
+				StartShadowServer();
 				Application.ApplicationExit += new EventHandler(Application_Stopping);
 				m_Server = new SipcServer(APP_NAME);
 			}
@@ -289,29 +289,29 @@ namespace XPod.GUI
 		public static void Application_Stopping(object sender, EventArgs e)
 		{
 			// Sends this process id so the sender can ignore its own notice.
-			GetClient2().Send(EVENT2_APP_STOPPING, PID, true);
+			GetShadowClient().Send(EVENT2_APP_STOPPING, PID, true);
 		}
 
-		private static void StartServer2()
+		private static void StartShadowServer()
 		{
-			if (m_Server2 == null)
+			if (m_ShadowServer == null)
 			{
-				m_Server2 = new SipcServer(APP_NAME_SHADOW);
-				m_Server2.Message += new SipcMessageEventHandler(Server2_Message);
-				m_Server2.Start();
+				m_ShadowServer = new SipcServer(APP_NAME_SHADOW);
+				m_ShadowServer.Message += new SipcMessageEventHandler(ShadowServer_Message);
+				m_ShadowServer.Start();
 			}
 		}
 
-		private static SipcClient GetClient2()
+		private static SipcClient GetShadowClient()
 		{
-			if (m_Client2 == null)
+			if (m_ShadowClient == null)
 			{
-				m_Client2 = new SipcClient(APP_NAME_SHADOW);
+				m_ShadowClient = new SipcClient(APP_NAME_SHADOW);
 			}
-			return m_Client2;
+			return m_ShadowClient;
 		}
 
-		private static void Server2_Message(object sender, SipcMessageEventArgs e)
+		private static void ShadowServer_Message(object sender, SipcMessageEventArgs e)
 		{
 			int pid = (int)(e.Message.Data);
 			// On another instance's exit, a waiting instance tries to take over the main channel;

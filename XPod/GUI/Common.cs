@@ -64,12 +64,12 @@ namespace XPod.GUI
                 MessageBoxButtons.OKCancel, MessageBoxIcon.Question) == DialogResult.OK;
         }
 
-        public static bool Confirm2(string message)
+        public static bool ConfirmWarning(string message)
         {
-            return Confirm2(message, APP_NAME);
+            return ConfirmWarning(message, APP_NAME);
         }
 
-        public static bool Confirm2(string message, string caption)
+        public static bool ConfirmWarning(string message, string caption)
         {
             // Cancel is the default button, so pressing Enter declines.
             return MessageBox.Show(Form.ActiveForm, message, caption,

@@ -2377,7 +2377,7 @@ namespace XPod.GUI
 					m_XPodDb = XPodDb.CreateDbFromXPod( ipodRoot, INI.Instance.GenreManager, INI.Instance.NumberOfBackups );
 					// When the database file is missing, the user may decline to create it. The
 					// connection is then dropped and the method returns without opening.
-					if (!m_XPodDb.IsIPodExists && !Common.Confirm2("iTunesDB ファイルが見つかりません。\nファイルを作成してよろしいですか？\n（iPod を復元直後なら OK を押してください）"))
+					if (!m_XPodDb.IsIPodExists && !Common.ConfirmWarning("iTunesDB ファイルが見つかりません。\nファイルを作成してよろしいですか？\n（iPod を復元直後なら OK を押してください）"))
 					{
 						CloseXPod();
 						return;
@@ -3000,7 +3000,7 @@ namespace XPod.GUI
 			FolderInfo folderInfo = e.FolderInfo;
 
 			// とりあえず、メッセージはいっしょにする。
-			if (!Common.Confirm2("iPod から選択した曲を完全に削除します。よろしいですか？"))
+			if (!Common.ConfirmWarning("iPod から選択した曲を完全に削除します。よろしいですか？"))
 			{
 				e.Cancel = true;
 			}
