@@ -72,7 +72,6 @@ namespace XPod.Core.ITunesDb
 			// size 300 and feedSize 108 leave 192 bytes of children.
 			ReadChildren(data, offset + feedSize, size - feedSize);
 			SetFeedBytes(size);
-			bool isFirstPlayList = this.IsFirstPlayList;
 		}
 
 		///<summary>保存する</summary>
