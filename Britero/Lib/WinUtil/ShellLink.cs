@@ -55,7 +55,7 @@ namespace Britero.Lib.WinUtil
 				{
 					// Casting a COM object to an interface queries for it. If creation or the cast
 					// throws, the catch below selects the ANSI interface.
-					l = (ShellUtil.IShellLinkW)(object)(new ShellUtil.ShellLink());
+					l = (ShellUtil.IShellLinkW)new ShellUtil.ShellLink();
 					m_UseUnicode = true;
 				}
 				finally
