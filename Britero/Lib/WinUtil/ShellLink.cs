@@ -298,11 +298,11 @@ namespace Britero.Lib.WinUtil
 				try
 				{
 					link = new ShellUtil.ShellLink();
-					ShellUtil.IPersistFile linkPF = (ShellUtil.IPersistFile)(object)link;
+					ShellUtil.IPersistFile linkPF = (ShellUtil.IPersistFile)link;
 					linkPF.Load(LinkPath, Win32Api.STGM_READ);
 					if (m_UseUnicode)
 					{
-						ShellUtil.IShellLinkW linkW = (ShellUtil.IShellLinkW)(object)link;
+						ShellUtil.IShellLinkW linkW = (ShellUtil.IShellLinkW)link;
 						// The buffer is shared, so it is emptied before each getter fills it.
 						tempBuf.Remove(0, tempBuf.Length);
 						linkW.GetArguments(tempBuf, BUF_SIZE);
@@ -330,7 +330,7 @@ namespace Britero.Lib.WinUtil
 					}
 					else
 					{
-						ShellUtil.IShellLinkA linkA = (ShellUtil.IShellLinkA)(object)link;
+						ShellUtil.IShellLinkA linkA = (ShellUtil.IShellLinkA)link;
 						tempBuf.Remove(0, tempBuf.Length);
 						linkA.GetArguments(tempBuf, BUF_SIZE);
 						Arguments = tempBuf.ToString();
@@ -416,10 +416,10 @@ namespace Britero.Lib.WinUtil
 					// A fresh object is filled only from these properties, so shortcut data they
 					// do not hold is not written.
 					link = new ShellUtil.ShellLink();
-					ShellUtil.IPersistFile linkPF = (ShellUtil.IPersistFile)(object)link;
+					ShellUtil.IPersistFile linkPF = (ShellUtil.IPersistFile)link;
 					if (m_UseUnicode)
 					{
-						ShellUtil.IShellLinkW linkW = (ShellUtil.IShellLinkW)(object)link;
+						ShellUtil.IShellLinkW linkW = (ShellUtil.IShellLinkW)link;
 						linkW.SetArguments(Arguments);
 						linkW.SetDescription(Description);
 						linkW.SetHotkey(ToHotKey(HotKey));
@@ -430,7 +430,7 @@ namespace Britero.Lib.WinUtil
 					}
 					else
 					{
-						ShellUtil.IShellLinkA linkA = (ShellUtil.IShellLinkA)(object)link;
+						ShellUtil.IShellLinkA linkA = (ShellUtil.IShellLinkA)link;
 						linkA.SetArguments(Arguments);
 						linkA.SetDescription(Description);
 						linkA.SetHotkey(ToHotKey(HotKey));
