@@ -44,7 +44,7 @@ namespace XPod.Core
 				throw EF.ArgumentException("value",value, "SongRef 型以外はコレクションに追加できません。");
 			// Reference comparison: a SongRef from another database is refused even if its
 			// database looks equal.
-			if ((object)song.MasterDatabase != (object)this.MasterDatabase)
+			if (song.MasterDatabase != this.MasterDatabase)
 				throw EF.ArgumentException("value",value, "異なるデータベースの要素は追加できません。");
 		}
 

@@ -101,7 +101,7 @@ namespace XPod.Core.ITunesDb
 		}
 
 		///<summary>これが最初のプレイリストならば true</summary>
-		public bool IsFirstPlayList { get { return (object)this.Parent[0] == (object)this; } }
+		public bool IsFirstPlayList { get { return this.Parent[0] == this; } }
 		///<summary>属性</summary>
 		public int Attribute { get { return this.m_Attribute; } set { this.m_Attribute = value; } }
 		///<summary>楽曲数</summary>
