@@ -445,7 +445,7 @@ namespace Britero.Lib.Mp3.Info.ID3 {
 		}
 
 		private interface IFrameReader {
-			Frame GetFrame(ByteBuffer sup);
+			Frame GetFrame(ByteBuffer byteBuffer);
 		}
 
 		private struct Frame {
@@ -538,8 +538,8 @@ namespace Britero.Lib.Mp3.Info.ID3 {
 		private class FrameReaderV2_2 : IFrameReader {
 			private byte[] buffer = new byte[6];
 
-			public Frame GetFrame(ByteBuffer sup) {
-				if (sup.Read(buffer, 0, buffer.Length) < buffer.Length) {
+			public Frame GetFrame(ByteBuffer byteBuffer) {
+				if (byteBuffer.Read(buffer, 0, buffer.Length) < buffer.Length) {
 					// 予想外
 					return Frame.Empty;
 				}
@@ -550,10 +550,10 @@ namespace Britero.Lib.Mp3.Info.ID3 {
 				}
 
 				int sz = GetSize8_3(buffer, 3);
-				Frame ret = new Frame(frameid, buffer.Length, false, false, sup, sup.Position, sz);
+				Frame ret = new Frame(frameid, buffer.Length, false, false, byteBuffer, byteBuffer.Position, sz);
 				// Skipping past the data leaves the buffer at the next frame header, even though
 				// the data itself is read later through DataStart.
-				sup.Seek(sz, System.IO.SeekOrigin.Current);
+				byteBuffer.Seek(sz, System.IO.SeekOrigin.Current);
 				return ret;
 
 			}
@@ -565,8 +565,8 @@ namespace Britero.Lib.Mp3.Info.ID3 {
 		private class FrameReaderV2_3 : IFrameReader {
 			private byte[] buffer = new byte[10];
 
-			public Frame GetFrame(ByteBuffer sup) {
-				if (sup.Read(buffer, 0, buffer.Length) < buffer.Length) {
+			public Frame GetFrame(ByteBuffer byteBuffer) {
+				if (byteBuffer.Read(buffer, 0, buffer.Length) < buffer.Length) {
 					// 予想外
 					return Frame.Empty;
 				}
@@ -579,8 +579,8 @@ namespace Britero.Lib.Mp3.Info.ID3 {
 				// Version 2.3 frame sizes use all 8 bits of each byte, while version 2.4 sizes
 				// below use 7 bits per byte.
 				int sz = GetSize8_4(buffer, 4);
-				Frame ret = new Frame(frameid, buffer.Length, (buffer[9] & 0x40) != 0, (buffer[9] & 0x80) != 0, sup, sup.Position, sz);
-				sup.Seek(sz, SeekOrigin.Current);
+				Frame ret = new Frame(frameid, buffer.Length, (buffer[9] & 0x40) != 0, (buffer[9] & 0x80) != 0, byteBuffer, byteBuffer.Position, sz);
+				byteBuffer.Seek(sz, SeekOrigin.Current);
 				return ret;
 			}
 		}
@@ -591,8 +591,8 @@ namespace Britero.Lib.Mp3.Info.ID3 {
 		private class FrameReaderV2_4 : IFrameReader {
 			private byte[] buffer = new byte[10];
 
-			public Frame GetFrame(ByteBuffer sup) {
-				if (sup.Read(buffer, 0, buffer.Length) < buffer.Length) {
+			public Frame GetFrame(ByteBuffer byteBuffer) {
+				if (byteBuffer.Read(buffer, 0, buffer.Length) < buffer.Length) {
 					// 予想外
 					return Frame.Empty;
 				}
@@ -603,8 +603,8 @@ namespace Britero.Lib.Mp3.Info.ID3 {
 				}
 
 				int sz = GetSize7_4(buffer, 4);
-				Frame ret = new Frame(frameid, buffer.Length, (buffer[9] & 0x04) != 0, (buffer[9] & 0x08) != 0, sup, sup.Position, sz);
-				sup.Seek(sz, SeekOrigin.Current);
+				Frame ret = new Frame(frameid, buffer.Length, (buffer[9] & 0x04) != 0, (buffer[9] & 0x08) != 0, byteBuffer, byteBuffer.Position, sz);
+				byteBuffer.Seek(sz, SeekOrigin.Current);
 				return ret;
 			}
 		}
